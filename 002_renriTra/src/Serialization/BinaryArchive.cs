@@ -1,0 +1,871 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using System.Runtime.Serialization.Formatters.Binary;
+
+using renriTra;
+
+namespace renriTra.Serialization
+{
+	//
+	// Summary:
+	//     Binary archive to serialize using Archivable interface
+	public class BinaryArchive : Archive
+	{
+		private const int ArchiveVersion = 1;
+
+		private static readonly byte[] ArchiveType = new byte[2] { 172, 187 };
+
+		private BinaryWriter m_oWriter;
+
+		private BinaryReader m_oReader;
+
+        private int m_nCurrentVersion = ArchiveVersion;
+
+		public BinaryArchive(Stream oStream, bool bStore) : base(oStream, bStore)
+		{
+			if (bStore)
+			{
+				m_oWriter = new BinaryWriter(m_oStream);
+			}
+			else
+			{
+				m_oReader = new BinaryReader(m_oStream);
+			}
+		}
+
+		protected override EType ReadType()
+		{
+			return (EType)m_oReader.ReadInt32();
+		}
+
+		protected override void WriteType(EType eType)
+		{
+			m_oWriter.Write((int)eType);
+		}
+
+		protected override void WriteHeader()
+		{
+			AssertIsStoring(value: true);
+			m_oWriter.Write(ArchiveType, 0, ArchiveType.Length);
+			m_oWriter.Write(ArchiveVersion);
+			byte[] buffer = new byte[60];
+			m_oWriter.Write(buffer, 0, buffer.Length);
+		}
+
+		protected override void WriteFooter()
+		{
+		}
+
+		protected override void ReadHeader()
+		{
+			AssertIsStoring(value: false);
+			byte[] a = m_oReader.ReadBytes(ArchiveType.Length);
+			if (Tools.ArrayCompareDeep(a, ArchiveType) != 0)
+			{
+				throw new InvalidDataException("Invalid archive type");
+			}
+			m_nCurrentVersion = m_oReader.ReadInt32();
+			m_oReader.ReadBytes(60);
+		}
+
+		protected override void ReadFooter()
+		{
+		}
+
+		public override void Read(out string value)
+		{
+			AssertIsStoring(value: false);
+			EType cType = ReadType();
+			if (cType == EType.Null)
+			{
+				value = null;
+				return;
+			}
+			AssertIsType(EType.String, cType);
+			value = m_oReader.ReadString();
+		}
+
+		public override void Read(ICollection<string> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.String);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				Read(out string value2);
+				value.Add(value2);
+				num--;
+			}
+		}
+
+		public override void Read(out sbyte value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.Int8);
+			value = m_oReader.ReadSByte();
+		}
+
+		public override void Read(ICollection<sbyte> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.Int8);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				value.Add(m_oReader.ReadSByte());
+				num--;
+			}
+		}
+
+		public override void Read(out short value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.Int16);
+			value = m_oReader.ReadInt16();
+		}
+
+		public override void Read(ICollection<short> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.Int16);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				value.Add(m_oReader.ReadInt16());
+				num--;
+			}
+		}
+
+		public override void Read(out int value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.Int32);
+			value = m_oReader.ReadInt32();
+		}
+
+		public override void Read(ICollection<int> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.Int32);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				value.Add(m_oReader.ReadInt32());
+				num--;
+			}
+		}
+
+		public override void Read(out long value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.Int64);
+			value = m_oReader.ReadInt64();
+		}
+
+		public override void Read(ICollection<long> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.Int64);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				value.Add(m_oReader.ReadInt64());
+				num--;
+			}
+		}
+
+		public override void Read(out byte value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.UInt8);
+			value = m_oReader.ReadByte();
+		}
+
+		public override void Read(ICollection<byte> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.UInt8);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				value.Add(m_oReader.ReadByte());
+				num--;
+			}
+		}
+
+		public override void Read(out ushort value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.UInt16);
+			value = m_oReader.ReadUInt16();
+		}
+
+		public override void Read(ICollection<ushort> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.UInt16);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				value.Add(m_oReader.ReadUInt16());
+				num--;
+			}
+		}
+
+		public override void Read(out uint value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.UInt32);
+			value = m_oReader.ReadUInt32();
+		}
+
+		public override void Read(ICollection<uint> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.UInt32);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				value.Add(m_oReader.ReadUInt32());
+				num--;
+			}
+		}
+
+		public override void Read(out ulong value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.UInt64);
+			value = m_oReader.ReadUInt64();
+		}
+
+		public override void Read(ICollection<ulong> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.UInt64);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				value.Add(m_oReader.ReadUInt64());
+				num--;
+			}
+		}
+
+		public override void Read(out char value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.Char);
+			value = m_oReader.ReadChar();
+		}
+
+		public override void Read(ICollection<char> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.Char);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				value.Add(m_oReader.ReadChar());
+				num--;
+			}
+		}
+
+		public override void Read(out bool value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.Boolean);
+			value = m_oReader.ReadBoolean();
+		}
+
+		public override void Read(ICollection<bool> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.Boolean);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				value.Add(m_oReader.ReadBoolean());
+				num--;
+			}
+		}
+
+		public override void Read(out float value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.Single);
+			value = m_oReader.ReadSingle();
+		}
+
+		public override void Read(ICollection<float> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.Single);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				value.Add(m_oReader.ReadSingle());
+				num--;
+			}
+		}
+
+		public override void Read(out double value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.Double);
+			value = m_oReader.ReadDouble();
+		}
+
+		public override void Read(ICollection<double> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.Double);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				value.Add(m_oReader.ReadDouble());
+				num--;
+			}
+		}
+
+		public override void ReadObject<T>(out T value)
+		{
+			AssertIsStoring(value: false);
+			EType cType = ReadType();
+			if (cType == EType.Null)
+			{
+				value = default(T);
+				return;
+			}
+			AssertIsType(EType.ReferenceType, cType);
+			long num = m_oReader.ReadInt64();
+			object @object = m_oLoadingTable.GetObject(num);
+			if (@object == null)
+			{
+				value = Activator.CreateInstance<T>();
+				m_oLoadingTable.EnterObject(num, value);
+				value.Load(this);
+				return;
+			}
+			value = @object as T;
+			if (value == null)
+			{
+				throw new InvalidDataException("Object type mismatch");
+			}
+		}
+
+		public override void ReadObject<T>(ICollection<T> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.ReferenceType);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				ReadObject(out T value2);
+				value.Add(value2);
+				num--;
+			}
+		}
+
+		public override void ReadValueType<T>(out T value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.ValueType);
+			value = default(T);
+			value.Load(this);
+		}
+
+		public override void ReadValueType<T>(ICollection<T> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.ValueType);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				ReadValueType(out T value2);
+				value.Add(value2);
+				num--;
+			}
+		}
+
+		public override void ReadSerializable(out object value)
+		{
+			AssertIsStoring(value: false);
+			EType cType = ReadType();
+			if (cType == EType.Null)
+			{
+				value = null;
+				return;
+			}
+			AssertIsType(EType.ClrSerializable, cType);
+			long num = m_oReader.ReadInt64();
+			object @object = m_oLoadingTable.GetObject(num);
+			if (@object == null)
+			{
+				BinaryFormatter binaryFormatter = new BinaryFormatter();
+				value = binaryFormatter.Deserialize(m_oStream);
+				m_oLoadingTable.EnterObject(num, value);
+			}
+			else
+			{
+				value = @object;
+			}
+		}
+
+		public override void ReadVirtual<T>(out T value)
+		{
+			AssertIsStoring(value: false);
+			EType cType = ReadType();
+			if (cType == EType.Null)
+			{
+				value = default(T);
+				return;
+			}
+			AssertIsType(EType.Interface, cType);
+			long num = m_oReader.ReadInt64();
+			object @object = m_oLoadingTable.GetObject(num);
+			if (@object == null)
+			{
+				string typeName = m_oReader.ReadString();
+				Type type = ResolveType(typeName);
+				if (type == null)
+				{
+					throw new TypeLoadException("Type " + typeName + " could not be resolved");
+				}
+				value = (Activator.CreateInstance(type) as T);
+				if (value == null)
+				{
+					throw new InvalidDataException("Object type mismatch");
+				}
+				if (!(value is IArchivable archivable))
+				{
+					throw new InvalidDataException("Object does not implement IArchivable");
+				}
+				m_oLoadingTable.EnterObject(num, value);
+				archivable.Load(this);
+				return;
+			}
+			value = (@object as T);
+			if (value == null)
+			{
+				throw new InvalidDataException("Object type mismatch");
+			}
+		}
+
+		public override void ReadVirtual<T>(ICollection<T> value)
+		{
+			AssertIsStoring(value: false);
+			AssertReadType(EType.TypeCollection | EType.Interface);
+			AssertCollectionWriteable(value);
+			int num = m_oReader.ReadInt32();
+			value.Clear();
+			while (num > 0)
+			{
+				ReadVirtual(out T value2);
+				value.Add(value2);
+				num--;
+			}
+		}
+
+		public override void Write(string value)
+		{
+			AssertIsStoring(value: true);
+			if (value == null)
+			{
+				WriteType(EType.Null);
+				return;
+			}
+			WriteType(EType.String);
+			m_oWriter.Write(value);
+		}
+
+		public override void Write(ICollection<string> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.String);
+			m_oWriter.Write(value.Count);
+			foreach (string item in value)
+			{
+				Write(item);
+			}
+		}
+
+		public override void Write(sbyte value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.Int8);
+			m_oWriter.Write(value);
+		}
+
+		public override void Write(ICollection<sbyte> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.Int8);
+			m_oWriter.Write(value.Count);
+			foreach (sbyte item in value)
+			{
+				m_oWriter.Write(item);
+			}
+		}
+
+		public override void Write(short value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.Int16);
+			m_oWriter.Write(value);
+		}
+
+		public override void Write(ICollection<short> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.Int16);
+			m_oWriter.Write(value.Count);
+			foreach (short item in value)
+			{
+				m_oWriter.Write(item);
+			}
+		}
+
+		public override void Write(int value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.Int32);
+			m_oWriter.Write(value);
+		}
+
+		public override void Write(ICollection<int> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.Int32);
+			m_oWriter.Write(value.Count);
+			foreach (int item in value)
+			{
+				m_oWriter.Write(item);
+			}
+		}
+
+		public override void Write(long value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.Int64);
+			m_oWriter.Write(value);
+		}
+
+		public override void Write(ICollection<long> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.Int64);
+			m_oWriter.Write(value.Count);
+			foreach (long item in value)
+			{
+				m_oWriter.Write(item);
+			}
+		}
+
+		public override void Write(byte value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.UInt8);
+			m_oWriter.Write(value);
+		}
+
+		public override void Write(ICollection<byte> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.UInt8);
+			m_oWriter.Write(value.Count);
+			foreach (byte item in value)
+			{
+				m_oWriter.Write(item);
+			}
+		}
+
+		public override void Write(ushort value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.UInt16);
+			m_oWriter.Write(value);
+		}
+
+		public override void Write(ICollection<ushort> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.UInt16);
+			m_oWriter.Write(value.Count);
+			foreach (ushort item in value)
+			{
+				short value2 = (short)item;
+				m_oWriter.Write(value2);
+			}
+		}
+
+		public override void Write(uint value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.UInt32);
+			m_oWriter.Write(value);
+		}
+
+		public override void Write(ICollection<uint> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.UInt32);
+			m_oWriter.Write(value.Count);
+			foreach (uint item in value)
+			{
+				m_oWriter.Write(item);
+			}
+		}
+
+		public override void Write(ulong value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.UInt64);
+			m_oWriter.Write(value);
+		}
+
+		public override void Write(ICollection<ulong> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.UInt64);
+			m_oWriter.Write(value.Count);
+			foreach (ulong item in value)
+			{
+				m_oWriter.Write(item);
+			}
+		}
+
+		public override void Write(char value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.Char);
+			m_oWriter.Write(value);
+		}
+
+		public override void Write(ICollection<char> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.Char);
+			m_oWriter.Write(value.Count);
+			foreach (char item in value)
+			{
+				m_oWriter.Write(item);
+			}
+		}
+
+		public override void Write(bool value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.Boolean);
+			m_oWriter.Write(value);
+		}
+
+		public override void Write(ICollection<bool> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.Boolean);
+			m_oWriter.Write(value.Count);
+			foreach (bool item in value)
+			{
+				m_oWriter.Write(item);
+			}
+		}
+
+		public override void Write(float value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.Single);
+			m_oWriter.Write(value);
+		}
+
+		public override void Write(ICollection<float> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.Single);
+			m_oWriter.Write(value.Count);
+			foreach (float item in value)
+			{
+				float value2 = item;
+				m_oWriter.Write(value2);
+			}
+		}
+
+		public override void Write(double value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.Double);
+			m_oWriter.Write(value);
+		}
+
+		public override void Write(ICollection<double> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.Double);
+			m_oWriter.Write(value.Count);
+			foreach (double item in value)
+			{
+				double value2 = item;
+				m_oWriter.Write(value2);
+			}
+		}
+
+		public override void WriteObject<T>(T value)
+		{
+			AssertIsStoring(value: true);
+			if (value == null)
+			{
+				WriteType(EType.Null);
+				return;
+			}
+			bool bFirstTime;
+			long value2 = m_oStoringTable.EnterObject(value, out bFirstTime);
+			WriteType(EType.ReferenceType);
+			m_oWriter.Write(value2);
+			if (bFirstTime)
+			{
+				value.Store(this);
+			}
+		}
+
+		public override void WriteObject<T>(ICollection<T> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.ReferenceType);
+			m_oWriter.Write(value.Count);
+			foreach (T item in value)
+			{
+				WriteObject(item);
+			}
+		}
+
+		public override void WriteValueType<T>(T value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.ValueType);
+			value.Store(this);
+		}
+
+		public override void WriteValueType<T>(ICollection<T> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.ValueType);
+			m_oWriter.Write(value.Count);
+			foreach (T item in value)
+			{
+				item.Store(this);
+			}
+		}
+
+		public override void WriteSerializable(object value)
+		{
+			AssertIsStoring(value: true);
+			if (value == null)
+			{
+				WriteType(EType.Null);
+				return;
+			}
+			if (value is IArchivable)
+			{
+				throw new ArgumentException("Argument implements IArchivable: Use WriteObject<T>(T) overload!", "value");
+			}
+			if (!value.GetType().IsSerializable)
+			{
+				throw new ArgumentException("Argument is not marked as Serializable", "value");
+			}
+			bool bFirstTime;
+			long value2 = m_oStoringTable.EnterObject(value, out bFirstTime);
+			WriteType(EType.ClrSerializable);
+			m_oWriter.Write(value2);
+			if (bFirstTime)
+			{
+				BinaryFormatter binaryFormatter = new BinaryFormatter();
+				binaryFormatter.Serialize(m_oStream, value);
+			}
+		}
+
+		public override void WriteVirtual<T>(T value)
+		{
+			AssertIsStoring(value: true);
+			if (value == null)
+			{
+				WriteType(EType.Null);
+				return;
+			}
+			bool bFirstTime;
+			long value2 = m_oStoringTable.EnterObject(value, out bFirstTime);
+			WriteType(EType.Interface);
+			m_oWriter.Write(value2);
+			if (bFirstTime)
+			{
+				Type type = value.GetType();
+				m_oWriter.Write(type.FullName);
+				if (!(value is IArchivable archivable))
+				{
+					throw new ArgumentException("Object does not implement IArchivable");
+				}
+				archivable.Store(this);
+			}
+		}
+
+		public override void WriteVirtual<T>(ICollection<T> value)
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.TypeCollection | EType.Interface);
+			m_oWriter.Write(value.Count);
+			foreach (T item in value)
+			{
+				WriteVirtual(item);
+			}
+		}
+
+		public override void WriteNull()
+		{
+			AssertIsStoring(value: true);
+			WriteType(EType.Null);
+		}
+
+		public override void Dispose()
+		{
+			base.Dispose();
+			if (m_oReader != null)
+			{
+				m_oReader.Close();
+				m_oReader = null;
+			}
+			if (m_oWriter != null)
+			{
+				m_oWriter.Close();
+				m_oWriter = null;
+			}
+		}
+	}
+}
