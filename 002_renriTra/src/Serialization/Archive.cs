@@ -45,6 +45,22 @@ namespace renriTra.Serialization
 			ClrSerializable = 0x00000011,
 			Interface = 0x00000012,
 			Vector = 0x10000000,
+			VectorString = Vector | String,
+			VectorInt8 = Vector | Int8,
+			VectorInt16 = Vector | Int16,
+			VectorInt32 = Vector | Int32,
+			VectorInt64 = Vector | Int64,
+			VectorUInt8 = Vector | UInt8,
+			VectorUInt16 = Vector | UInt16,
+			VectorUInt32 = Vector | UInt32,
+			VectorUInt64 = Vector | UInt64,
+			VectorChar = Vector | Char,
+			VectorBoolean = Vector | Boolean,
+			VectorSingle = Vector | Single,
+			VectorDouble = Vector | Double,
+			VectorValueType = Vector | ValueType,
+			VectorReferenceType = Vector | ReferenceType,
+			VectorInterface = Vector | Interface,
 		}
 		
 		#endregion
@@ -229,9 +245,9 @@ namespace renriTra.Serialization
 		/// Both conditions must hold: the direction must match the archive's mode, and a Serialize
 		/// or Deserialize call must be in progress.
 		/// </summary>
-		protected void AssertIsStoring( bool bIsStoring )
+		protected void AssertIsStoring( bool value )
 		{
-			if( m_bStoring != bIsStoring )
+			if( m_bStoring != value )
 				throw new InvalidOperationException( "Store operation while loading or load operation while storing" );
 			if( !m_bInSerializationOperation )
 				throw new InvalidOperationException( "Store or Load operation outside of a Serialize or Deserialize call" );

@@ -89,7 +89,7 @@ namespace renriTra.Serialization
 		public override void Read(ICollection<string> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.String);
+			AssertReadType(EType.Vector | EType.String);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -111,7 +111,7 @@ namespace renriTra.Serialization
 		public override void Read(ICollection<sbyte> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.Int8);
+			AssertReadType(EType.Vector | EType.Int8);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -132,7 +132,7 @@ namespace renriTra.Serialization
 		public override void Read(ICollection<short> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.Int16);
+			AssertReadType(EType.Vector | EType.Int16);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -153,7 +153,7 @@ namespace renriTra.Serialization
 		public override void Read(ICollection<int> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.Int32);
+			AssertReadType(EType.Vector | EType.Int32);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -174,7 +174,7 @@ namespace renriTra.Serialization
 		public override void Read(ICollection<long> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.Int64);
+			AssertReadType(EType.Vector | EType.Int64);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -195,7 +195,7 @@ namespace renriTra.Serialization
 		public override void Read(ICollection<byte> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.UInt8);
+			AssertReadType(EType.Vector | EType.UInt8);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -216,7 +216,7 @@ namespace renriTra.Serialization
 		public override void Read(ICollection<ushort> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.UInt16);
+			AssertReadType(EType.Vector | EType.UInt16);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -237,7 +237,7 @@ namespace renriTra.Serialization
 		public override void Read(ICollection<uint> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.UInt32);
+			AssertReadType(EType.Vector | EType.UInt32);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -258,7 +258,7 @@ namespace renriTra.Serialization
 		public override void Read(ICollection<ulong> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.UInt64);
+			AssertReadType(EType.Vector | EType.UInt64);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -279,7 +279,7 @@ namespace renriTra.Serialization
 		public override void Read(ICollection<char> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.Char);
+			AssertReadType(EType.Vector | EType.Char);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -300,7 +300,7 @@ namespace renriTra.Serialization
 		public override void Read(ICollection<bool> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.Boolean);
+			AssertReadType(EType.Vector | EType.Boolean);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -321,7 +321,7 @@ namespace renriTra.Serialization
 		public override void Read(ICollection<float> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.Single);
+			AssertReadType(EType.Vector | EType.Single);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -342,7 +342,7 @@ namespace renriTra.Serialization
 		public override void Read(ICollection<double> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.Double);
+			AssertReadType(EType.Vector | EType.Double);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -382,7 +382,7 @@ namespace renriTra.Serialization
 		public override void ReadObject<T>(ICollection<T> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.ReferenceType);
+			AssertReadType(EType.Vector | EType.ReferenceType);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -405,7 +405,7 @@ namespace renriTra.Serialization
 		public override void ReadValueType<T>(ICollection<T> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.ValueType);
+			AssertReadType(EType.Vector | EType.ValueType);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -484,7 +484,7 @@ namespace renriTra.Serialization
 		public override void ReadVirtual<T>(ICollection<T> value)
 		{
 			AssertIsStoring(value: false);
-			AssertReadType(EType.TypeCollection | EType.Interface);
+			AssertReadType(EType.Vector | EType.Interface);
 			AssertCollectionWriteable(value);
 			int num = m_oReader.ReadInt32();
 			value.Clear();
@@ -511,7 +511,7 @@ namespace renriTra.Serialization
 		public override void Write(ICollection<string> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.String);
+			WriteType(EType.Vector | EType.String);
 			m_oWriter.Write(value.Count);
 			foreach (string item in value)
 			{
@@ -529,7 +529,7 @@ namespace renriTra.Serialization
 		public override void Write(ICollection<sbyte> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.Int8);
+			WriteType(EType.Vector | EType.Int8);
 			m_oWriter.Write(value.Count);
 			foreach (sbyte item in value)
 			{
@@ -547,7 +547,7 @@ namespace renriTra.Serialization
 		public override void Write(ICollection<short> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.Int16);
+			WriteType(EType.Vector | EType.Int16);
 			m_oWriter.Write(value.Count);
 			foreach (short item in value)
 			{
@@ -565,7 +565,7 @@ namespace renriTra.Serialization
 		public override void Write(ICollection<int> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.Int32);
+			WriteType(EType.Vector | EType.Int32);
 			m_oWriter.Write(value.Count);
 			foreach (int item in value)
 			{
@@ -583,7 +583,7 @@ namespace renriTra.Serialization
 		public override void Write(ICollection<long> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.Int64);
+			WriteType(EType.Vector | EType.Int64);
 			m_oWriter.Write(value.Count);
 			foreach (long item in value)
 			{
@@ -601,7 +601,7 @@ namespace renriTra.Serialization
 		public override void Write(ICollection<byte> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.UInt8);
+			WriteType(EType.Vector | EType.UInt8);
 			m_oWriter.Write(value.Count);
 			foreach (byte item in value)
 			{
@@ -619,7 +619,7 @@ namespace renriTra.Serialization
 		public override void Write(ICollection<ushort> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.UInt16);
+			WriteType(EType.Vector | EType.UInt16);
 			m_oWriter.Write(value.Count);
 			foreach (ushort item in value)
 			{
@@ -638,7 +638,7 @@ namespace renriTra.Serialization
 		public override void Write(ICollection<uint> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.UInt32);
+			WriteType(EType.Vector | EType.UInt32);
 			m_oWriter.Write(value.Count);
 			foreach (uint item in value)
 			{
@@ -656,7 +656,7 @@ namespace renriTra.Serialization
 		public override void Write(ICollection<ulong> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.UInt64);
+			WriteType(EType.Vector | EType.UInt64);
 			m_oWriter.Write(value.Count);
 			foreach (ulong item in value)
 			{
@@ -674,7 +674,7 @@ namespace renriTra.Serialization
 		public override void Write(ICollection<char> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.Char);
+			WriteType(EType.Vector | EType.Char);
 			m_oWriter.Write(value.Count);
 			foreach (char item in value)
 			{
@@ -692,7 +692,7 @@ namespace renriTra.Serialization
 		public override void Write(ICollection<bool> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.Boolean);
+			WriteType(EType.Vector | EType.Boolean);
 			m_oWriter.Write(value.Count);
 			foreach (bool item in value)
 			{
@@ -710,7 +710,7 @@ namespace renriTra.Serialization
 		public override void Write(ICollection<float> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.Single);
+			WriteType(EType.Vector | EType.Single);
 			m_oWriter.Write(value.Count);
 			foreach (float item in value)
 			{
@@ -729,7 +729,7 @@ namespace renriTra.Serialization
 		public override void Write(ICollection<double> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.Double);
+			WriteType(EType.Vector | EType.Double);
 			m_oWriter.Write(value.Count);
 			foreach (double item in value)
 			{
@@ -759,7 +759,7 @@ namespace renriTra.Serialization
 		public override void WriteObject<T>(ICollection<T> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.ReferenceType);
+			WriteType(EType.Vector | EType.ReferenceType);
 			m_oWriter.Write(value.Count);
 			foreach (T item in value)
 			{
@@ -777,7 +777,7 @@ namespace renriTra.Serialization
 		public override void WriteValueType<T>(ICollection<T> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.ValueType);
+			WriteType(EType.Vector | EType.ValueType);
 			m_oWriter.Write(value.Count);
 			foreach (T item in value)
 			{
@@ -839,7 +839,7 @@ namespace renriTra.Serialization
 		public override void WriteVirtual<T>(ICollection<T> value)
 		{
 			AssertIsStoring(value: true);
-			WriteType(EType.TypeCollection | EType.Interface);
+			WriteType(EType.Vector | EType.Interface);
 			m_oWriter.Write(value.Count);
 			foreach (T item in value)
 			{

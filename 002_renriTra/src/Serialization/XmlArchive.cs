@@ -100,6 +100,8 @@ namespace renriTra.Serialization
         private const String ZippedAttribute = "zipped";
         private const String TypeNameAttribute = "typename";
         private const String VersionAttribute = "version";
+        private const String ContainerAttribute = "container";
+        private const String TypeAttribute = "type";
 
         private Stack<ElementDesc> m_stElements = new Stack<ElementDesc>();
         private XmlWriter m_oWriter;
