@@ -48,7 +48,7 @@ namespace EmberPlusView.Dialogs
 				// consistent state.
 				IsValueValid = GlowValue.TryParse(value, Type, CultureInfo.CurrentCulture, out glowValue);
 
-				OnPropertyChanged(t => t.Value);
+				OnPropertyChanged("Value");
 			}
 		}
 

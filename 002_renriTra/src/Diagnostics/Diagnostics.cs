@@ -1,0 +1,6 @@
+/*
+ * The diagnostics namespace of the library, imported by the viewer; it holds no types yet.
+ */
+namespace renriTra.Diagnostics
+{
+}
