@@ -17,17 +17,9 @@ namespace renriTra.Serialization
 		/// </summary>
 		private class InstanceComparer : IEqualityComparer<Object>
 		{
-			private static MethodInfo s_fnInternalHashCode;
-
-			static InstanceComparer()
-			{
-				s_fnInternalHashCode = typeof(Object).GetMethod(
-					"InternalGetHashCode", BindingFlags.Static | BindingFlags.NonPublic);
-			}
-
 			private static int GetInternalHashCode(Object obj)
 			{
-				return (int)s_fnInternalHashCode.Invoke(null, new Object[] { obj });
+				return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
 			}
 
 			#region IEqualityComparer<Object> Members

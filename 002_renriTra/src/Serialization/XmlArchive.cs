@@ -628,7 +628,6 @@ namespace renriTra.Serialization
                 Object oObject = m_oLoadingTable.GetObject(CurrentElement.ObjectID);
                 if (oObject == null) {
                     value = new T();
-                    m_oReader.ReadToDescendant(ValueNodeName);
                     m_oLoadingTable.EnterObject(CurrentElement.ObjectID, value);
                     value.Load(this);
                 }
@@ -660,7 +659,6 @@ namespace renriTra.Serialization
         {
             ReadStartValue();
             AssertIsType(CurrentElement.ValueType, EType.ValueType);
-            m_oReader.ReadToDescendant(ValueNodeName);
             value = new T();
             value.Load(this);
             ReadEndValue();
@@ -732,7 +730,6 @@ namespace renriTra.Serialization
                     if (oArchivable == null)
                         throw new InvalidDataException("Object does not implement IArchivable");
 
-                    m_oReader.ReadToDescendant(ValueNodeName);
                     m_oLoadingTable.EnterObject(CurrentElement.ObjectID, value);
                     oArchivable.Load(this);
                 }
