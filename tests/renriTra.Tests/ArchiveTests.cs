@@ -63,13 +63,16 @@ namespace renriTra.Tests
             Archive oArchive = sFormat == "xml"
                 ? (Archive)new XmlArchive(oStream, bStore)
                 : new BinaryArchive(oStream, bStore);
+            return oArchive;
+        }
+
+        private static Archive OpenBound(string sFormat, byte[] aData)
+        {
             // The test host is the entry assembly, so the archive cannot find renriTra's types by
-            // probing; the program binds them the way a caller with another entry point would.
-            if (!bStore)
-            {
-                oArchive.BindType(typeof(Layer).FullName, typeof(Layer));
-                oArchive.BindType(typeof(Signal).FullName, typeof(Signal));
-            }
+            // probing; they are bound the way a caller with another entry point would.
+            Archive oArchive = Open(sFormat, new MemoryStream(aData), false);
+            oArchive.BindType(typeof(Layer).FullName, typeof(Layer));
+            oArchive.BindType(typeof(Signal).FullName, typeof(Signal));
             return oArchive;
         }
 
@@ -85,7 +88,7 @@ namespace renriTra.Tests
 
         private static T Load<T>(string sFormat, byte[] aData) where T : class, IArchivable, new()
         {
-            using (Archive oArchive = Open(sFormat, new MemoryStream(aData), false))
+            using (Archive oArchive = OpenBound(sFormat, aData))
             {
                 return oArchive.Deserialize<T>();
             }
@@ -103,7 +106,7 @@ namespace renriTra.Tests
 
             bool bFinished = false;
             Matrix oLoaded;
-            using (Archive oArchive = Open(sFormat, new MemoryStream(Store(sFormat, oMatrix)), false))
+            using (Archive oArchive = OpenBound(sFormat, Store(sFormat, oMatrix)))
             {
                 oArchive.DeserializationFinished += delegate { bFinished = true; };
                 oLoaded = oArchive.Deserialize<Matrix>();
@@ -152,6 +155,99 @@ namespace renriTra.Tests
             Assert.Equal(oRecord.Longs, oLoaded.Longs);
             Assert.Equal(oRecord.Clr, oLoaded.Clr);
             Assert.Same(oLoaded, oLoaded.Self);
+        }
+
+        /// <summary>
+        /// Over 1024 entries with compression allowed, vectors go zipped; the byte vectors stay
+        /// empty, which XML writes as empty elements.
+        /// </summary>
+        [Fact]
+        public void LargeVectorsRoundTripCompressedInXml()
+        {
+            Record oRecord = new Record();
+            for (int i = 0; i < 2000; i++)
+            {
+                oRecord.Ints.Add(i * 7 - 5000);
+                oRecord.Doubles.Add(i / 3.0);
+            }
+            MemoryStream oStream = new MemoryStream();
+            using (XmlArchive oArchive = new XmlArchive(oStream, true))
+            {
+                oArchive.AllowCompression = true;
+                oArchive.Serialize(oRecord);
+            }
+            byte[] aData = oStream.ToArray();
+            Assert.Contains("zipped=\"True\"", System.Text.Encoding.UTF8.GetString(aData));
+
+            Record oLoaded = Load<Record>("xml", aData);
+            Assert.Equal(oRecord.Ints, oLoaded.Ints);
+            Assert.Equal(oRecord.Doubles, oLoaded.Doubles);
+        }
+
+        /// <summary>Reads what Record wrote, but expects ints where sbytes were stored.</summary>
+        public class Mismatch : IArchivable
+        {
+            public void Store(Archive oArchive) { }
+            public void Load(Archive oArchive) { oArchive.Read(new List<int>()); }
+        }
+
+        [Theory, MemberData(nameof(Formats))]
+        public void WrongTypeTagOnLoadThrows(string sFormat)
+        {
+            byte[] aData = Store(sFormat, new Record());
+            ArgumentException ex = Assert.Throws<ArgumentException>(() => Load<Mismatch>(sFormat, aData));
+            Assert.Contains("Int8", ex.Message);
+        }
+
+        [Theory, MemberData(nameof(Formats))]
+        public void ForeignStreamIsRejectedByTheHeader(string sFormat)
+        {
+            byte[] aData = sFormat == "xml"
+                ? System.Text.Encoding.UTF8.GetBytes("<Other version=\"1\"/>")
+                : new byte[80];
+            Assert.Throws<InvalidDataException>(() => Load<Record>(sFormat, aData));
+        }
+
+        [Theory, MemberData(nameof(Formats))]
+        public void UnknownTypeNeedsTypeResolve(string sFormat)
+        {
+            byte[] aData = Store(sFormat, new Matrix(1, 2, 2));
+
+            using (Archive oArchive = Open(sFormat, new MemoryStream(aData), false))
+            {
+                TypeLoadException ex = Assert.Throws<TypeLoadException>(() => oArchive.Deserialize<Matrix>());
+                Assert.Contains(typeof(Layer).FullName, ex.Message);
+            }
+
+            List<string> aAsked = new List<string>();
+            Matrix oLoaded;
+            using (Archive oArchive = Open(sFormat, new MemoryStream(aData), false))
+            {
+                oArchive.TypeResolve += delegate(object oSender, Archive.TypeResolveArgs oArgs)
+                {
+                    aAsked.Add(oArgs.TypeName);
+                    Assert.Throws<ArgumentException>(() => oArgs.ArchivableType = typeof(string));
+                    oArgs.ArchivableType = typeof(Layer).Assembly.GetType(oArgs.TypeName);
+                };
+                oLoaded = oArchive.Deserialize<Matrix>();
+            }
+            // Each name is asked for once; later objects of that type come from the cache.
+            Assert.Equal(new[] { typeof(Layer).FullName, typeof(Signal).FullName }, aAsked);
+            Assert.Equal(2, oLoaded[0].TargetCount);
+        }
+
+        [Fact]
+        public void WritesOutsideSerializeOrAgainstTheModeAreRefused()
+        {
+            using (Archive oArchive = new BinaryArchive(new MemoryStream(), true))
+            {
+                Assert.Throws<InvalidOperationException>(() => oArchive.Write(1));
+                Assert.Throws<ArgumentException>(() => oArchive.BindType("x", typeof(string)));
+            }
+            using (Archive oArchive = new BinaryArchive(new MemoryStream(new byte[80]), false))
+            {
+                Assert.Throws<InvalidOperationException>(() => oArchive.Serialize(new Record()));
+            }
         }
     }
 }

@@ -290,7 +290,7 @@ namespace renriTra.Serialization
             AssertIsType(CurrentElement.ValueType, EType.VectorInt8);
             AssertCollectionWriteable(value);
             value.Clear();
-            String sBytes = m_oReader.ReadString();
+            String sBytes = CurrentElement.IsEmpty ? String.Empty : m_oReader.ReadString();
             Byte[] aBytes = Convert.FromBase64String(sBytes);
             for (Int32 i = 0; i < aBytes.Length; ++i)
                 value.Add((SByte)aBytes[i]);
@@ -404,7 +404,7 @@ namespace renriTra.Serialization
             AssertIsType(CurrentElement.ValueType, EType.VectorUInt8);
             AssertCollectionWriteable(value);
             value.Clear();
-            String sBytes = m_oReader.ReadString();
+            String sBytes = CurrentElement.IsEmpty ? String.Empty : m_oReader.ReadString();
             Byte[] aBytes = Convert.FromBase64String(sBytes);
             for (Int32 i = 0; i < aBytes.Length; ++i)
                 value.Add(aBytes[i]);
