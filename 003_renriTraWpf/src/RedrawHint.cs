@@ -33,6 +33,16 @@ namespace renriTra.Wpf
         /// <summary>
         /// Redraws when the size changes
         /// </summary>
-        SizeChanged
+        SizeChanged,
+
+        /// <summary>
+        /// Redraws all when the vertical offset jumps by more than the height
+        /// </summary>
+        VerticalOffsetChangedWrap,
+
+        /// <summary>
+        /// Redraws all when the horizontal offset jumps by more than the width
+        /// </summary>
+        HorizontalOffsetChangedWrap
     }
 }
