@@ -18,7 +18,7 @@ namespace renriTra.Interop
         /// A zero module handle gives the running executable. Writes at most nSize UTF-16
         /// characters, NUL included, and returns the length without the NUL.
         /// </summary>
-        [DllImport(Kernel32, CharSet = CharSet.Unicode)]
+        [DllImport(Kernel32, CharSet = CharSet.Unicode, EntryPoint = "GetModuleFileNameW")]
         public static extern uint GetModuleFileName(IntPtr hModule, StringBuilder sbFileName, int nSize);
 
         [DllImport(Kernel32)]
