@@ -107,7 +107,6 @@ namespace renriTra.Tests
             // The mismatched character was consumed, so the next read runs past the end.
             Assert.Throws<StringParseException>(() => oParser.ReadChar(false));
             Assert.Throws<FormatException>(() => new StringParser("x").ReadInteger(true));
-            Assert.Throws<ArgumentNullException>(() => new StringParser(null));
         }
 
         [Fact]

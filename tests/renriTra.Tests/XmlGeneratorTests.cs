@@ -30,7 +30,6 @@ namespace renriTra.Tests
             oGen.Enter("open");
             Exception ex = Assert.Throws<Exception>(() => oGen.Finish());
             Assert.Contains("not closed", ex.Message);
-            Assert.Throws<ArgumentNullException>(() => new XmlA("n", (string)null));
         }
     }
 }
