@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Windows;
 using renriTra;
 using renriTra.Advanced;
-using renriTra.Diagnostics;
 using renriTra.Collections;
 using renriTra.Wpf;
 using System.Windows.Threading;

@@ -17,6 +17,7 @@ namespace EmberPlusView.Controls
     using EmberLib.Glow;
     using EmberPlusView.Model;
     using renriTra.Base;
+    using renriTra.Collections;
     using renriTra.Drawing;
     using renriTra.Wpf;
 
@@ -496,7 +497,7 @@ namespace EmberPlusView.Controls
         private void GetLabels(LabelInfo label, int sourcesOrTargetsId)
         {
             // The element 1 selects the targets and 2 the sources, under the label's base path.
-            var getPath = label.BasePath.Append(sourcesOrTargetsId);
+            var getPath = label.BasePath.Append(new[] { sourcesOrTargetsId });
             var glowGetDirectory = new GlowCommand(32)
             {
                 DirFieldMask = 4,
