@@ -62,23 +62,30 @@ namespace EmberLib
             Array.Copy(buffer, offset, _buffer, _length, count);
             _length += count;
 
-            var position = 0;
-            while (position < _length)
+            while (_length > 0)
             {
-                var size = EmberDecoder.MeasureTlv(_buffer, position, _length);
+                var size = EmberDecoder.MeasureTlv(_buffer, 0, _length);
                 if (size < 0)
                     break;
 
-                var end = position + size;
-                var root = EmberDecoder.Decode(_buffer, ref position, end, _createApplicationType);
-                position = end;
+                // The TLV's bytes are dropped before anything is raised, so neither a malformed
+                // TLV nor a throwing handler makes the same bytes come round again.
+                var position = 0;
+                EmberNode root;
+                try
+                {
+                    root = EmberDecoder.Decode(_buffer, ref position, size, _createApplicationType);
+                }
+                finally
+                {
+                    Array.Copy(_buffer, size, _buffer, 0, _length - size);
+                    _length -= size;
+                }
+
                 var handler = RootReady;
                 if (handler != null)
                     handler(this, new RootReadyArgs(root, State));
             }
-
-            Array.Copy(_buffer, position, _buffer, 0, _length - position);
-            _length -= position;
         }
 
         public void Reset()
