@@ -417,12 +417,6 @@ namespace EmberLib.Glow
             set { SetContentInteger(GlowTags.ParameterContents.Factor, value); }
         }
 
-        public bool? IsOnline
-        {
-            get { return GetContentBoolean(GlowTags.ParameterContents.IsOnline); }
-            set { SetContentBoolean(GlowTags.ParameterContents.IsOnline, value); }
-        }
-
         /// <summary>
         /// Both directions joined by LF, as sent.
         /// </summary>
@@ -576,18 +570,6 @@ namespace EmberLib.Glow
         {
             get { return GetContentInteger(GlowTags.MatrixContents.SourceCount); }
             set { SetContentInteger(GlowTags.MatrixContents.SourceCount, value); }
-        }
-
-        public int? MaximumTotalConnects
-        {
-            get { return GetContentInteger(GlowTags.MatrixContents.MaximumTotalConnects); }
-            set { SetContentInteger(GlowTags.MatrixContents.MaximumTotalConnects, value); }
-        }
-
-        public int? MaximumConnectsPerTarget
-        {
-            get { return GetContentInteger(GlowTags.MatrixContents.MaximumConnectsPerTarget); }
-            set { SetContentInteger(GlowTags.MatrixContents.MaximumConnectsPerTarget, value); }
         }
 
         public GlowParametersLocation ParametersLocation
