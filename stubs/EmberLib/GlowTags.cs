@@ -152,13 +152,6 @@ namespace EmberLib.Glow
             public static readonly BerTag Children = C(2);
         }
 
-        public static class QualifiedParameter
-        {
-            public static readonly BerTag Path = C(0);
-            public static readonly BerTag Contents = C(1);
-            public static readonly BerTag Children = C(2);
-        }
-
         public static class Command
         {
             public static readonly BerTag Number = C(0);
@@ -173,21 +166,13 @@ namespace EmberLib.Glow
             public static readonly BerTag Children = C(2);
         }
 
+        /// <summary>
+        /// The qualified forms of node, parameter, matrix and function hold the path in [0] and
+        /// otherwise the fields of the nested forms.
+        /// </summary>
         public static class QualifiedNode
         {
             public static readonly BerTag Path = C(0);
-            public static readonly BerTag Contents = C(1);
-            public static readonly BerTag Children = C(2);
-        }
-
-        public static class ElementCollection
-        {
-            public static readonly BerTag Element = C(0);
-        }
-
-        public static class RootElementCollection
-        {
-            public static readonly BerTag Element = C(0);
         }
 
         public static class StreamEntry
@@ -228,16 +213,6 @@ namespace EmberLib.Glow
             public static readonly BerTag Connections = C(5);
         }
 
-        public static class QualifiedMatrix
-        {
-            public static readonly BerTag Path = C(0);
-            public static readonly BerTag Contents = C(1);
-            public static readonly BerTag Children = C(2);
-            public static readonly BerTag Targets = C(3);
-            public static readonly BerTag Sources = C(4);
-            public static readonly BerTag Connections = C(5);
-        }
-
         public static class Signal
         {
             public static readonly BerTag Number = C(0);
@@ -255,20 +230,6 @@ namespace EmberLib.Glow
         {
             public static readonly BerTag BasePath = C(0);
             public static readonly BerTag Description = C(1);
-        }
-
-        public static class Function
-        {
-            public static readonly BerTag Number = C(0);
-            public static readonly BerTag Contents = C(1);
-            public static readonly BerTag Children = C(2);
-        }
-
-        public static class QualifiedFunction
-        {
-            public static readonly BerTag Path = C(0);
-            public static readonly BerTag Contents = C(1);
-            public static readonly BerTag Children = C(2);
         }
 
         public static class TupleItemDescription
