@@ -168,7 +168,8 @@ namespace EmberDevice
                 return root;
             }
 
-            var glow = Describe(element, isQualified, mask);
+            // A node answers with its children alone; its own fields came with its parent's answer.
+            var glow = element.Template is GlowNodeBase ? NewGlow(element, isQualified) : Describe(element, isQualified, mask);
             var children = glow.EnsureChildren();
             foreach (var child in element.Children)
                 children.Insert(Describe(child, false, mask));
