@@ -310,6 +310,7 @@ namespace EmberLib.Framing
         {
             for (var i = offset; i < offset + count && !_isDisposed; i++)
                 ReadByte(buffer[i]);
+            OnBytesRead();
         }
 
         void ReadByte(byte b)
@@ -406,6 +407,13 @@ namespace EmberLib.Framing
         /// Called after PackageReceived with the payload of an Ember packet (command 0).
         /// </summary>
         protected virtual void OnPackage(PackageReceivedArgs package, byte[] payload, int offset, int count)
+        {
+        }
+
+        /// <summary>
+        /// Called when ReadBytes has read the whole buffer.
+        /// </summary>
+        protected virtual void OnBytesRead()
         {
         }
 

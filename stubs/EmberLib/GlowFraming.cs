@@ -22,7 +22,7 @@ namespace EmberLib.Glow.Framing
     /// <summary>
     /// Joins the payloads of a message's packets and raises the root-ready callback with each
     /// decoded Glow root. Packets out of order raise Error; malformed BER throws BerException
-    /// from ReadBytes (BaseReader.Reset then starts afresh).
+    /// from ReadBytes once the whole buffer is read (BaseReader.Reset then starts afresh).
     /// </summary>
     public class GlowReader : FramingReader
     {
@@ -31,6 +31,7 @@ namespace EmberLib.Glow.Framing
         public const int ErrorUnexpectedDtd = 3;
 
         bool _isInMessage;
+        BerLib.BerException _error;
 
         public class ErrorArgs : EventArgs
         {
@@ -86,17 +87,36 @@ namespace EmberLib.Glow.Framing
                 if ((package.Flags & 0x20) == 0)
                     BaseReader.ReadBytes(payload, offset, count);
             }
-            catch (BerLib.BerException)
+            catch (BerLib.BerException ex)
             {
-                // The rest of a broken message is skipped up to the next first packet.
+                // The rest of a broken message is skipped up to the next first packet; the frames
+                // after it in the buffer are still read.
                 _isInMessage = false;
-                throw;
+                BaseReader.Reset();
+                _error = _error ?? ex;
+                return;
             }
 
             if (isLast && BaseReader.HasPendingData)
             {
                 BaseReader.Reset();
                 OnError(ErrorMessageIncomplete, "Message ended inside a BER value");
+            }
+        }
+
+        /// <summary>
+        /// Throws the first BerException met in the buffer. A message begun after it is dropped,
+        /// as the caller's BaseReader.Reset would leave it broken.
+        /// </summary>
+        protected override void OnBytesRead()
+        {
+            var error = _error;
+            _error = null;
+            if (error != null)
+            {
+                _isInMessage = false;
+                BaseReader.Reset();
+                throw error;
             }
         }
 
