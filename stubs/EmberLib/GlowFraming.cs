@@ -77,7 +77,9 @@ namespace EmberLib.Glow.Framing
             }
             else if (!_isInMessage)
             {
-                OnError(ErrorPacketWithoutFirst, "Packet without a first packet ignored");
+                // An empty packet (flags 0x20) outside a message carries nothing to join.
+                if (package.Flags != 0x20)
+                    OnError(ErrorPacketWithoutFirst, "Packet without a first packet ignored");
                 return;
             }
 
