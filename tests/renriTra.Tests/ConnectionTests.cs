@@ -78,5 +78,33 @@ namespace renriTra.Tests
                 oListener.Stop();
             }
         }
+
+        [Fact]
+        public void PeerClosingItsSideEndsTheLoopWithAnError()
+        {
+            TcpListener oListener = new TcpListener(IPAddress.Loopback, 0);
+            oListener.Start();
+            try
+            {
+                TcpClient oClient = new TcpClient(AddressFamily.InterNetwork);
+                oClient.Connect(IPAddress.Loopback, ((IPEndPoint)oListener.LocalEndpoint).Port);
+                Connection oConnection = new Connection(oListener.AcceptSocket());
+                List<string> aErrors = new List<string>();
+                ManualResetEventSlim oErrored = new ManualResetEventSlim();
+                oConnection.Error += (s, e) => { lock (aErrors) aErrors.Add(e.Message); oErrored.Set(); };
+                oConnection.StartReceive(new RecordingProtocol());
+
+                oClient.Close();
+                Assert.True(oErrored.Wait(5000));
+                Thread.Sleep(100);
+                lock (aErrors)
+                    Assert.Single(aErrors);
+                oConnection.Dispose();
+            }
+            finally
+            {
+                oListener.Stop();
+            }
+        }
     }
 }

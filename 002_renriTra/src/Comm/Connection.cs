@@ -1,7 +1,7 @@
 /*
  * Wraps a connected socket. An asynchronous receive loop fills one buffer and feeds each received
- * byte, in order, to a Protocol, while Send writes synchronously. Socket errors are reported
- * through the Error event instead of being thrown. ObjectDisposedException is swallowed, so a
+ * byte, in order, to a Protocol, while Send writes synchronously. Socket errors, and the peer
+ * closing its side, are reported through the Error event instead of being thrown. ObjectDisposedException is swallowed, so a
  * receive still pending when Dispose closes the socket ends quietly. StartReceive attaches the
  * protocol and starts the loop, and Dispose tears down the protocol and then the socket.
  */
@@ -95,6 +95,11 @@ namespace renriTra.Comm
             try
             {
                 int nCount = m_oSocket.EndReceive(oResult);
+                if (nCount == 0)
+                {
+                    OnError(new ErrorArgs("Connection closed by peer"));
+                    return;
+                }
                 if (nCount > 0)
                 {
                     OnBytesReceived(new BytesReceivedArgs(nCount));
@@ -103,8 +108,8 @@ namespace renriTra.Comm
                         m_oProtocol.OnRxChar(m_aRxBuffer[n]);
                     }
                 }
-                // The loop keeps going until an exception ends it; after that, no further receive
-                // is posted.
+                // The loop keeps going until the peer closes its side or an exception ends it;
+                // after that, no further receive is posted.
                 m_oSocket.BeginReceive(m_aRxBuffer, 0, m_aRxBuffer.Length, SocketFlags.None, new AsyncCallback(Callback_Receive), null);
             }
             catch (SocketException ex)
