@@ -7,6 +7,15 @@ using Xunit;
 
 namespace renriTra.Tests
 {
+    /// <summary>A value type that stores itself as two fields.</summary>
+    public struct Pair : IArchivable
+    {
+        public int A;
+        public double B;
+        public void Store(Archive oArchive) { oArchive.Write(A); oArchive.Write(B); }
+        public void Load(Archive oArchive) { oArchive.Read(out A); oArchive.Read(out B); }
+    }
+
     /// <summary>An archivable record of primitive vectors and a BinaryFormatter value.</summary>
     public class Record : IArchivable
     {
@@ -18,6 +27,7 @@ namespace renriTra.Tests
         public List<char> Chars = new List<char>();
         public List<bool> Flags = new List<bool>();
         public List<ulong> Longs = new List<ulong>();
+        public List<Pair> Pairs = new List<Pair>();
         public object Clr;
         public Record Self;
 
@@ -31,6 +41,7 @@ namespace renriTra.Tests
             oArchive.Write(Chars);
             oArchive.Write(Flags);
             oArchive.Write(Longs);
+            oArchive.WriteValueType(Pairs);
             oArchive.WriteSerializable(Clr);
             oArchive.WriteObject(Self);
         }
@@ -45,6 +56,7 @@ namespace renriTra.Tests
             oArchive.Read(Chars);
             oArchive.Read(Flags);
             oArchive.Read(Longs);
+            oArchive.ReadValueType(Pairs);
             oArchive.ReadSerializable(out Clr);
             oArchive.ReadObject(out Self);
         }
@@ -135,11 +147,12 @@ namespace renriTra.Tests
             oRecord.Int8s.AddRange(new sbyte[] { -128, -1, 0, 127 });
             oRecord.Bytes.AddRange(new byte[] { 0, 1, 255 });
             oRecord.Ints.AddRange(new[] { int.MinValue, -7, 0, int.MaxValue });
-            oRecord.Doubles.AddRange(new[] { -1.5, 0.1, 1e300 });
+            oRecord.Doubles.AddRange(new[] { -1.5, 0.1, 1e300, double.PositiveInfinity, double.NegativeInfinity });
             oRecord.Strings.AddRange(new[] { "a", null, "x<y & \"z\"" });
             oRecord.Chars.AddRange("Hé!");
             oRecord.Flags.AddRange(new[] { true, false });
             oRecord.Longs.AddRange(new[] { 0UL, ulong.MaxValue });
+            oRecord.Pairs.AddRange(new[] { new Pair { A = 1, B = 0.5 }, new Pair { A = -2, B = 3 } });
             oRecord.Clr = new DateTime(2020, 5, 6, 7, 8, 9, DateTimeKind.Utc);
             oRecord.Self = oRecord;
 
@@ -153,6 +166,7 @@ namespace renriTra.Tests
             Assert.Equal(oRecord.Chars, oLoaded.Chars);
             Assert.Equal(oRecord.Flags, oLoaded.Flags);
             Assert.Equal(oRecord.Longs, oLoaded.Longs);
+            Assert.Equal(oRecord.Pairs, oLoaded.Pairs);
             Assert.Equal(oRecord.Clr, oLoaded.Clr);
             Assert.Same(oLoaded, oLoaded.Self);
         }

@@ -781,7 +781,7 @@ namespace renriTra.Serialization
 			m_oWriter.Write(value.Count);
 			foreach (T item in value)
 			{
-				item.Store(this);
+				WriteValueType(item);
 			}
 		}
 

@@ -559,7 +559,7 @@ namespace renriTra.Serialization
         {
             ReadStartValue();
             AssertIsType(CurrentElement.ValueType, EType.Single);
-            value = Convert.ToSingle(m_oReader.ReadString(), NumberFormatInfo.InvariantInfo);
+            value = XmlConvert.ToSingle(m_oReader.ReadString());
             ReadEndValue();
         }
 
@@ -578,7 +578,7 @@ namespace renriTra.Serialization
             }
             else {
                 while (ReadStartSubValue()) {
-                    value.Add(Convert.ToSingle(m_oReader.ReadString(), NumberFormatInfo.InvariantInfo));
+                    value.Add(XmlConvert.ToSingle(m_oReader.ReadString()));
                     ReadEndSubValue();
                 }
             }
@@ -590,7 +590,7 @@ namespace renriTra.Serialization
         {
             ReadStartValue();
             AssertIsType(CurrentElement.ValueType, EType.Double);
-            value = Convert.ToDouble(m_oReader.ReadString(), NumberFormatInfo.InvariantInfo);
+            value = XmlConvert.ToDouble(m_oReader.ReadString());
             ReadEndValue();
         }
 
@@ -609,7 +609,7 @@ namespace renriTra.Serialization
             }
             else {
                 while (ReadStartSubValue()) {
-                    value.Add(Convert.ToDouble(m_oReader.ReadString(), NumberFormatInfo.InvariantInfo));
+                    value.Add(XmlConvert.ToDouble(m_oReader.ReadString()));
                     ReadEndSubValue();
                 }
             }
