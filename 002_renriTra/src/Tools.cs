@@ -185,12 +185,12 @@ namespace renriTra
 		public static int RoundTo(int nNumber, int nDivider)
 		{
 			// The remainder decides the direction: below half the divider rounds down, otherwise
-			// up to the next multiple. For RoundTo(16, 5), 16 % 5 = 1 < 2, giving 15; for
+			// up to the next multiple. For RoundTo(17, 5), 17 % 5 = 2 and 2 * 2 < 5, giving 15; for
 			// RoundTo(18, 5) the remainder is 3, giving 18 + 2 = 20. A divider of 0 throws
 			// DivideByZeroException.
 			int nDiv = nNumber % nDivider;
 
-			if (nDiv < (nDivider/2))
+			if (nDiv * 2 < nDivider)
 				nNumber -= nDiv;
 			else
 				nNumber += nDivider - nDiv;
@@ -304,13 +304,18 @@ namespace renriTra
 			if (!tTarget.Equals(oSource.GetType()) && !tTarget.IsSubclassOf(oSource.GetType()))
 				throw new ArgumentException("Types are not related!");
 
-			FieldInfo[] aMembers = tTarget.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-			foreach (FieldInfo fMember in aMembers)
+			// The fields are those of the source's type and of each of its base types, so private
+			// fields declared in a base class are copied too.
+			for (Type tType = oSource.GetType(); tType != null; tType = tType.BaseType)
 			{
-				if (!fMember.IsStatic && !fMember.IsLiteral)
+				FieldInfo[] aMembers = tType.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+				foreach (FieldInfo fMember in aMembers)
 				{
-					object oValue = fMember.GetValue(oSource);
-					fMember.SetValue(oTarget, oValue);
+					if (!fMember.IsStatic && !fMember.IsLiteral)
+					{
+						object oValue = fMember.GetValue(oSource);
+						fMember.SetValue(oTarget, oValue);
+					}
 				}
 			}
 		}

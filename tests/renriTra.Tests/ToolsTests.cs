@@ -27,12 +27,22 @@ namespace renriTra.Tests
             System.Threading.Thread.Sleep(100);
             long lElapsed = CpuTime.GetCpuTime() - lStart;
             Assert.InRange(lElapsed, 90 * CpuTime.MsDivider, 2 * CpuTime.SecDivider);
+
+            // An anchor taken 1000 s ago still gives the system time.
+            BindingFlags eStatic = BindingFlags.NonPublic | BindingFlags.Static;
+            FieldInfo oTick = typeof(CpuTime).GetField("s_lTimerTick", eStatic);
+            FieldInfo oBase = typeof(CpuTime).GetField("s_lTimerBase", eStatic);
+            long lFrequency = (long)typeof(CpuTime).GetField("s_lFrequency", eStatic).GetValue(null);
+            oTick.SetValue(null, (long)oTick.GetValue(null) - 1000 * lFrequency);
+            oBase.SetValue(null, (long)oBase.GetValue(null) - 1000 * CpuTime.SecDivider);
+            Assert.InRange(CpuTime.GetCpuTime() - CpuTime.GetSystemTime(), -50 * CpuTime.MsDivider, 50 * CpuTime.MsDivider);
         }
 
         [Fact]
         public void ArithmeticHelpersRoundClampAndAverage()
         {
             Assert.Equal(15, Tools.RoundTo(16, 5));
+            Assert.Equal(15, Tools.RoundTo(17, 5));
             Assert.Equal(20, Tools.RoundTo(18, 5));
             Assert.Equal(6, Tools.GreatestCommonDenominator(12, 18));
             Assert.Equal(0, Tools.SafeSubtract(3, 5));
@@ -70,8 +80,8 @@ namespace renriTra.Tests
             Assert.Throws<ArgumentNullException>(() => Tools.ArrayCompareDeep(null, new[] { 1 }));
         }
 
-        private class Base { public int A; protected string m_sB; public string B { get { return m_sB; } set { m_sB = value; } } }
-        private class Derived : Base { }
+        private class Base { public int A; private string m_sB; public string B { get { return m_sB; } set { m_sB = value; } } }
+        private class Derived : Base { public int C = 7; }
 
         [Fact]
         public void MemberwiseCopyCopiesAllFieldsIntoARelatedType()
@@ -81,6 +91,7 @@ namespace renriTra.Tests
             Tools.MemberwiseCopy(oSource, oTarget);
             Assert.Equal(3, oTarget.A);
             Assert.Equal("b", oTarget.B);
+            Assert.Equal(7, oTarget.C);
             Assert.Throws<ArgumentException>(() => Tools.MemberwiseCopy(oSource, "x"));
         }
 
