@@ -284,7 +284,7 @@ namespace EmberPlusView
 
 
 		/// <summary>
-		/// A silent port gets a request and goes idle; the port itself returns to Connected on the
+		/// A silent port goes idle and gets a request; the port itself returns to Connected on the
 		/// next package it receives, and switching keep-alive off brings idle ports back.
 		/// </summary>
 		private void keepAliveTimer_Tick(object sender, EventArgs e)
@@ -297,8 +297,9 @@ namespace EmberPlusView
 					var silence = Environment.TickCount - port.LastTrafficTicks;
 					if (silence >= KeepAliveInterval.TotalMilliseconds)
 					{
-						port.WriteKeepAliveRequest();
+						// Idle comes first, so an answer that arrives at once brings the port back.
 						port.EnterIdleState();
+						port.WriteKeepAliveRequest();
 					}
 				}
 			}

@@ -197,6 +197,8 @@ namespace EmberPlusView.Tests
 			var glow = new GlowMatrix(3) { TargetCount = 2, SourceCount = 4, ParametersLocation = new GlowParametersLocation(new[] { 9, 1 }) };
 			var matrix = new Matrix(null, _root, Received<GlowMatrixBase>(glow), 3);
 
+			// Expanding it in the tree asks the provider for its directory.
+			Assert.True(matrix.HasChildren);
 			Assert.Equal(new[] { 0, 1 }, matrix.Targets.Select(signal => signal.Number));
 			Assert.Equal(3, matrix.GetSourceByIndex(3).Number);
 			Assert.True(matrix.GetSourceByIndex(3).IsPresent);

@@ -124,6 +124,8 @@ namespace EmberPlusView.Tests
 				Assert.True(roots.TryTake(out root, 5000));
 				var element = Assert.Single(((GlowRootElementCollection)root).Elements);
 				Assert.Equal("device", ((GlowNode)element).Identifier);
+				// The trace shows the received tree as XML, on lines of its own.
+				Assert.Contains("</Root>" + Environment.NewLine, _log.ToString());
 				lock (_states)
 					Assert.Equal(new[] { PortState.Connecting, PortState.ProtocolProbing, PortState.Connected }, _states);
 			}

@@ -19,6 +19,9 @@ namespace EmberPlusView.Model
 		public Matrix(GlowEndPoint endPoint, Element parent, GlowMatrixBase glow, int number)
 			: base(endPoint, parent)
 		{
+			// A new matrix is assumed to have children, as a new node is, so that expanding it
+			// asks the provider for its targets, sources and connections.
+			HasChildren = true;
 			Number = number;
 			Update(glow);
 		}

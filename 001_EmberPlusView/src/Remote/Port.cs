@@ -398,6 +398,8 @@ namespace EmberPlusView.Remote
                             wr.WriteLine("Error converting to XML: {0}", ex.Message);
                         }
                     }
+                    // The exported tree ends its line, so the next trace line starts on its own.
+                    wr.WriteLine();
                 }
             }
 
