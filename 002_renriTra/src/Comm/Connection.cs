@@ -1,9 +1,10 @@
 /*
  * Wraps a connected socket. An asynchronous receive loop fills one buffer and feeds each received
  * byte, in order, to a Protocol, while Send writes synchronously. Socket errors, and the peer
- * closing its side, are reported through the Error event instead of being thrown. ObjectDisposedException is swallowed, so a
- * receive still pending when Dispose closes the socket ends quietly. StartReceive attaches the
- * protocol and starts the loop, and Dispose tears down the protocol and then the socket.
+ * closing its side, are reported through the Error event instead of being thrown.
+ * ObjectDisposedException is swallowed, so a receive still pending when Dispose closes the socket
+ * ends quietly. StartReceive attaches the protocol and starts the loop, and Dispose tears down the
+ * protocol and then the socket.
  */
 using System;
 using System.Net.Sockets;
@@ -95,11 +96,6 @@ namespace renriTra.Comm
             try
             {
                 int nCount = m_oSocket.EndReceive(oResult);
-                if (nCount == 0)
-                {
-                    OnError(new ErrorArgs("Connection closed by peer"));
-                    return;
-                }
                 if (nCount > 0)
                 {
                     OnBytesReceived(new BytesReceivedArgs(nCount));
@@ -107,6 +103,11 @@ namespace renriTra.Comm
                     {
                         m_oProtocol.OnRxChar(m_aRxBuffer[n]);
                     }
+                }
+                else
+                {
+                    OnError(new ErrorArgs("Connection closed by peer"));
+                    return;
                 }
                 // The loop keeps going until the peer closes its side or an exception ends it;
                 // after that, no further receive is posted.
