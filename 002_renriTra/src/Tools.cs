@@ -378,7 +378,7 @@ namespace renriTra
             // Different lengths compare by length difference before any element is looked at: {1,
             // 2, 3} against {1, 5} gives 1. Otherwise the first unequal element decides, so {1, 2}
             // against {1, 5} gives 2.CompareTo(5), a negative number. Positions where both
-            // elements are null are skipped.
+            // elements are null are skipped, and a null element on the left alone gives -1.
             if (aArray1.Length != aArray2.Length)
                 return aArray1.Length - aArray2.Length;
 
@@ -387,7 +387,7 @@ namespace renriTra
                 if ((aArray1[a] != null && aArray2[a] != null) ||
                     (aArray1[a] != null || aArray2[a] != null))
                 {
-                    int k = aArray1[a].CompareTo(aArray2[a]);
+                    int k = aArray1[a] == null ? -1 : aArray1[a].CompareTo(aArray2[a]);
                     if (k != 0)
                         return k;
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using renriTra.Serialization;
 using renriTra.VM;
 using Xunit;
@@ -235,6 +236,9 @@ namespace renriTra.Tests
 
             List<string> aAsked = new List<string>();
             Matrix oLoaded;
+            // With no entry assembly, as under an unmanaged host, the names go to TypeResolve.
+            Assembly oEntry = Assembly.GetEntryAssembly();
+            Assembly.SetEntryAssembly(null);
             using (Archive oArchive = Open(sFormat, new MemoryStream(aData), false))
             {
                 oArchive.TypeResolve += delegate(object oSender, Archive.TypeResolveArgs oArgs)
@@ -243,7 +247,8 @@ namespace renriTra.Tests
                     Assert.Throws<ArgumentException>(() => oArgs.ArchivableType = typeof(string));
                     oArgs.ArchivableType = typeof(Layer).Assembly.GetType(oArgs.TypeName);
                 };
-                oLoaded = oArchive.Deserialize<Matrix>();
+                try { oLoaded = oArchive.Deserialize<Matrix>(); }
+                finally { Assembly.SetEntryAssembly(oEntry); }
             }
             // Each name is asked for once; later objects of that type come from the cache.
             Assert.Equal(new[] { typeof(Layer).FullName, typeof(Signal).FullName }, aAsked);

@@ -62,6 +62,7 @@ namespace renriTra.Tests
             Assert.Equal(new IntegerPoint(2, 4), IntegerPoint.Round(new DoublePoint(2.5, 3.5)));
             IntegerVector oSize = (IntegerVector)new IntegerSize(4, 6);
             Assert.Equal(6, oSize.Y);
+            Assert.Equal(7, new DoubleVector(-3, -4).LengthApproximate);
         }
 
         [Fact]

@@ -69,6 +69,8 @@ namespace renriTra.Tests
             Settings oSource = new Settings { Width = 1, Name = "n", Values = new List<int>() };
             string sText = StringConversion.ConvertToString(oSource, (sName, eType) => sName != "Width");
             Assert.DoesNotContain("Width=", sText);
+            // A null member marked XmlAttribute writes no line, and the rest is still written.
+            Assert.Equal("Width=10", StringConversion.ConvertToString(new Settings(), (sName, eType) => sName != "Origin"));
 
             Settings oTarget = new Settings();
             StringConversion.ConvertFromString(oTarget,
@@ -89,7 +91,6 @@ namespace renriTra.Tests
             Assert.Equal("abc", oParser.ReadString(';'));
             Assert.Equal("word", oParser.ReadString(true));
             Assert.Equal("  rest", oParser.ReadRemaining());
-            Assert.Equal("rest", oParser.ReadString(true));
             Assert.True(oParser.Eof);
             Assert.Null(oParser.ReadString(';'));
             Assert.Equal("", oParser.ReadRemaining());

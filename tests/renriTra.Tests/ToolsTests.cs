@@ -28,13 +28,14 @@ namespace renriTra.Tests
             long lElapsed = CpuTime.GetCpuTime() - lStart;
             Assert.InRange(lElapsed, 90 * CpuTime.MsDivider, 2 * CpuTime.SecDivider);
 
-            // An anchor taken 1000 s ago still gives the system time.
+            // An anchor taken 30 hours ago (at a 3 GHz counter, about 5 minutes) still gives the
+            // system time.
             BindingFlags eStatic = BindingFlags.NonPublic | BindingFlags.Static;
             FieldInfo oTick = typeof(CpuTime).GetField("s_lTimerTick", eStatic);
             FieldInfo oBase = typeof(CpuTime).GetField("s_lTimerBase", eStatic);
             long lFrequency = (long)typeof(CpuTime).GetField("s_lFrequency", eStatic).GetValue(null);
-            oTick.SetValue(null, (long)oTick.GetValue(null) - 1000 * lFrequency);
-            oBase.SetValue(null, (long)oBase.GetValue(null) - 1000 * CpuTime.SecDivider);
+            oTick.SetValue(null, (long)oTick.GetValue(null) - 108000 * lFrequency);
+            oBase.SetValue(null, (long)oBase.GetValue(null) - 108000 * CpuTime.SecDivider);
             Assert.InRange(CpuTime.GetCpuTime() - CpuTime.GetSystemTime(), -50 * CpuTime.MsDivider, 50 * CpuTime.MsDivider);
         }
 
@@ -76,6 +77,7 @@ namespace renriTra.Tests
             Assert.Equal(0, Tools.ArrayCompareDeep(new[] { 1, 2 }, new[] { 1, 2 }));
             Assert.Equal(1, Tools.ArrayCompareDeep(new[] { 1, 2, 3 }, new[] { 1, 5 }));
             Assert.True(Tools.ArrayCompareDeep(new[] { 1, 2 }, new[] { 1, 5 }) < 0);
+            Assert.True(Tools.ArrayCompareDeep(new[] { null, "b" }, new[] { "a", "b" }) < 0);
             Assert.Equal(-1, Tools.ArrayCompareDeep(null, new[] { 1 }, true));
             Assert.Throws<ArgumentNullException>(() => Tools.ArrayCompareDeep(null, new[] { 1 }));
         }

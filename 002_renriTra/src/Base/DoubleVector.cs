@@ -30,7 +30,7 @@ namespace renriTra.Base
 		/// </summary>
 		public double Length { get { return Math.Sqrt(X * X + Y * Y); } }
 		public double LengthSquared { get { return X * X + Y * Y; } }
-		public double LengthApproximate { get { return X + Y; } }
+		public double LengthApproximate { get { return Math.Abs(X) + Math.Abs(Y); } }
 
 		public void Negate()
 		{

@@ -167,14 +167,14 @@ namespace renriTra.Comm
             }
             if (m_oSocket != null)
             {
-                // Exceptions from Shutdown or Close are ignored, so socket teardown never throws
-                // out of Dispose.
+                // Exceptions from Shutdown are ignored, so socket teardown never throws out of
+                // Dispose; Close runs even when a socket already disconnected refuses Shutdown.
                 try
                 {
                     m_oSocket.Shutdown(SocketShutdown.Both);
-                    m_oSocket.Close();
                 }
                 catch { }
+                m_oSocket.Close();
             }
         }
 

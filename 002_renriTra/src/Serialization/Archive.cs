@@ -321,11 +321,15 @@ namespace renriTra.Serialization
 				tResult = m_dicTypeCache[ sTypeName ];
 				if( tResult == null )
 				{
+					// An unmanaged host or a test runner may have no entry assembly; probing is
+					// then skipped and the name goes to TypeResolve.
 					Assembly oRunningAssembly = Assembly.GetEntryAssembly();
-					tResult = GetArchivableType( sTypeName, oRunningAssembly.GetName() );
-					if( tResult == null ) foreach( AssemblyName oReferencedAssembly in oRunningAssembly.GetReferencedAssemblies() )
-					{	tResult = GetArchivableType( sTypeName, oReferencedAssembly );
-						if( tResult != null ) break;
+					if( oRunningAssembly != null )
+					{	tResult = GetArchivableType( sTypeName, oRunningAssembly.GetName() );
+						if( tResult == null ) foreach( AssemblyName oReferencedAssembly in oRunningAssembly.GetReferencedAssemblies() )
+						{	tResult = GetArchivableType( sTypeName, oReferencedAssembly );
+							if( tResult != null ) break;
+						}
 					}
 					if( tResult == null )
 					{
@@ -443,14 +447,17 @@ namespace renriTra.Serialization
 		
 		/// <summary>
 		/// The flag is set before AssertIsStoring because that assertion also demands an operation
-		/// in progress; a second Start while one is active throws before any header is written.
+		/// in progress, and cleared again when the assertion fails, so a call in the wrong direction
+		/// leaves the archive usable; a second Start while one is active throws before any header
+		/// is written.
 		/// </summary>
 		private void SerializeStart()
 		{
 			if( m_bInSerializationOperation )
 				throw new InvalidOperationException();
 			m_bInSerializationOperation = true;
-			AssertIsStoring( true );
+			try { AssertIsStoring( true ); }
+			catch { m_bInSerializationOperation = false; throw; }
 			WriteHeader();
 		}
 		
@@ -465,7 +472,8 @@ namespace renriTra.Serialization
 			if( m_bInSerializationOperation )
 				throw new InvalidOperationException();
 			m_bInSerializationOperation = true;
-			AssertIsStoring( false );
+			try { AssertIsStoring( false ); }
+			catch { m_bInSerializationOperation = false; throw; }
 			ReadHeader();
 		}
 		

@@ -1,7 +1,8 @@
 /*
  * Persists a settings object as one multi-string registry value. Save turns the object into text
  * with StringConversion.ConvertToString and writes its lines. Load joins the stored lines with
- * newlines and passes the text to StringConversion.ConvertFromString to fill an existing object.
+ * newlines and passes the text to StringConversion.ConvertFromString to fill an existing object,
+ * setting default values for the members that no line names.
  */
 using System;
 using Microsoft.Win32;
@@ -32,12 +33,13 @@ namespace renriTra.Text
         public static void Load(SettingsBase oSettings, string sRegKeyName)
         {
             string[] aLines = Registry.GetValue(sRegKeyName, RegValueName, null) as string[];
-            // A missing value, a value of another kind, or an empty array leaves oSettings
-            // unchanged.
-            if (aLines != null && aLines.Length > 0)
+            // A missing value or a value of another kind leaves oSettings unchanged. Save leaves
+            // out members at their DefaultValue, so those defaults are put back here; an empty
+            // array, saved when every member was at its default, puts back all of them.
+            if (aLines != null)
             {
                 string sValue = string.Join(Environment.NewLine, aLines);
-                StringConversion.ConvertFromString(oSettings, sValue);
+                StringConversion.ConvertFromString(oSettings, sValue, true);
             }
         }
 

@@ -58,12 +58,15 @@ namespace renriTra.Text
 
 		/// <summary>
 		/// In XML mode the whole value is serialized by its runtime type into a string, and the
-		/// converter is unused and may be null.
+		/// converter is unused and may be null. A null value has no runtime type and gives null,
+		/// meaning no line.
 		/// </summary>
 		private static string ConvertObjectToString(object oValue, bool bXml, TypeConverter oConverter)
 		{
 			if (bXml)
 			{
+				if (oValue == null)
+					return null;
 				XmlSerializer oXmlSerializer = new XmlSerializer(oValue.GetType());
 
 				StringBuilder sbXml = new StringBuilder();

@@ -128,9 +128,11 @@ namespace renriTra.Text
         {
             try
             {
-                // Returns the rest of the input without moving the cursor; at the end it returns
-                // an empty string.
-                return m_sString.Substring(m_nIndex, m_sString.Length - m_nIndex);
+                // Returns the rest of the input and moves the cursor to the end, so Eof is true
+                // afterwards; at the end it returns an empty string.
+                string sRemaining = m_sString.Substring(m_nIndex, m_sString.Length - m_nIndex);
+                m_nIndex = m_sString.Length;
+                return sRemaining;
             }
             catch (Exception ex)
             {

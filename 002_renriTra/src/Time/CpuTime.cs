@@ -109,9 +109,9 @@ namespace renriTra.Time
                 PInvoke.QueryPerformanceCounter(out curr);
                 // Scales the counts since the anchor to 100 ns units. At a frequency of
                 // 10,000,000, a difference of 5,000,000 counts adds 5,000,000 units, which is half
-                // a second. The product with SecDivider fits in a long only while the difference
-                // stays below about 9.2e11 counts.
-                result = (s_lTimerBase + (((curr - s_lTimerTick) * SecDivider) / s_lFrequency));
+                // a second. The product with SecDivider is taken in 128 bits, since in a long it
+                // overflows past about 9.2e11 counts, a few minutes at a GHz frequency.
+                result = (s_lTimerBase + (long)(((Int128)(curr - s_lTimerTick) * SecDivider) / s_lFrequency));
             }
             return result;
         }
