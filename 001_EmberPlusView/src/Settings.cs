@@ -151,6 +151,7 @@ namespace EmberPlusView
             if (MainWindowHeight == 0) MainWindowHeight = 500;
             if (_mainWindowColumnWidths == null) _mainWindowColumnWidths = "*;*";
             if (_mainWindowRowHeights == null) _mainWindowRowHeights = "4*;*";
+            if (_endPoints == null) _endPoints = new List<EndPointSettings>();
         }
         
         public event PropertyChangedEventHandler PropertyChanged;

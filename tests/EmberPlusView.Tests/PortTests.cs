@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using EmberLib.Framing;
 using EmberLib.Glow;
@@ -213,6 +214,14 @@ namespace EmberPlusView.Tests
 				Thread.Sleep(200);
 				Assert.Equal(PortState.Closed, port.State);
 				Assert.Empty(_notifications);
+
+				// A keep-alive request that the receive loop was still parsing when Close ran.
+				var request = new FramingReader.PackageReceivedArgs();
+				typeof(FramingReader.PackageReceivedArgs).GetProperty("MessageId").SetValue(request, 14);
+				typeof(FramingReader.PackageReceivedArgs).GetProperty("Command").SetValue(request, 1);
+				typeof(Port).GetMethod("GlowReader_PackageReceived", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(port, new object[] { null, request });
+				Assert.Equal(PortState.Closed, port.State);
 			}
 		}
 

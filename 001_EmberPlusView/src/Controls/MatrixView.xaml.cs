@@ -527,6 +527,11 @@ namespace EmberPlusView.Controls
 
         private void matrixSurface_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            if (_matrix == null)
+            {
+                return;
+            }
+
             var pos = e.GetPosition(matrixSurface);
             // The click position is converted to world coordinates so that scrolling is accounted
             // for before it is divided into indices.
@@ -637,7 +642,7 @@ namespace EmberPlusView.Controls
 
         private void disconnectTargetMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            if (_selectedTargetIndex >= 0)
+            if (_matrix != null && _selectedTargetIndex >= 0)
             {
                 var signal = _matrix.GetTargetByIndex(_selectedTargetIndex);
                 if (signal != null)

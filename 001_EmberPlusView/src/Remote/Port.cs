@@ -239,7 +239,11 @@ namespace EmberPlusView.Remote
             }
             catch
             {
-                State = PortState.Error;
+                // A client that a later Connect or Close has already dropped leaves the state to
+                // them.
+                lock (_sync)
+                    if (tcp == _tcp)
+                        State = PortState.Error;
             }
         }
 
@@ -324,6 +328,11 @@ namespace EmberPlusView.Remote
             {
                 lock (_sync)
                 {
+                    // A package that was still being parsed when Close ran finds no client: it is
+                    // not answered and leaves the port Closed.
+                    if (_tcp == null)
+                        return;
+
                     var cmd = e.Command;
                     switch (cmd)
                     {
