@@ -552,7 +552,9 @@ namespace renriTra.Wpf
                 }
                 catch (ArgumentOutOfRangeException)
                 {
-                    // the buffer was invalidated after creation, but before this event actually fired. just give up.
+                    // the buffer was invalidated after creation, but before this event actually fired. just give up,
+                    // unlocked, so that later paints still reach the screen.
+                    m_buffer.Unlock();
                 }
             }
         }
@@ -642,6 +644,8 @@ namespace renriTra.Wpf
                                 // not copied.
                                 RaisePaintEvent(destBitmap, destRect, RedrawHint.SizeChanged);
                             }
+
+                            m_buffer.Unlock();
                         }
 
                         // The entire new buffer is marked dirty because all of it is new to WPF,
@@ -773,9 +777,13 @@ namespace renriTra.Wpf
                     if (offsetDelta >= (pixelWidth / 3))
                     {
                         var sourceRect = new IntegerRect(0, 0, pixelWidth, pixelHeight);
-                        // On this full-repaint path the buffer is not cleared before Paint is
-                        // raised, whatever IsClearBackgroundEnabled says. Wrap is chosen when the
-                        // delta exceeds the width.
+
+                        if (IsClearBackgroundEnabled)
+                        {
+                            bitmap.FillRectangle(0, 0, sourceRect.Right, sourceRect.Bottom, ColorArgb.Transparent);
+                        }
+
+                        // Wrap is chosen when the delta exceeds the width.
                         RaisePaintEvent(bitmap, sourceRect, offsetDelta > pixelWidth ? RedrawHint.HorizontalOffsetChangedWrap : RedrawHint.HorizontalOffsetChanged);
                     }
                     // scrolled right

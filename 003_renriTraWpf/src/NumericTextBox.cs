@@ -517,8 +517,6 @@ namespace renriTra.Wpf
 
 			if (this._mouseDownPoint != null)
 			{
-				ReleaseMouseCapture();
-
 				if (_isDragging)
 				{
 					_isDragging = false;
@@ -533,7 +531,25 @@ namespace renriTra.Wpf
 
 				e.Handled = true;
 				_mouseDownPoint = null;
+				// Released once the state is reset, so OnLostMouseCapture finds nothing left to end.
+				ReleaseMouseCapture();
 			}
+		}
+
+		/// <summary>
+		/// Capture lost while the button is still down, for example by switching windows, ends the
+		/// interaction: no release reaches the box then, and later moves must not drag.
+		/// </summary>
+		protected override void OnLostMouseCapture(MouseEventArgs e)
+		{
+			base.OnLostMouseCapture(e);
+
+			if (_isDragging)
+			{
+				_isDragging = false;
+				Mouse.OverrideCursor = null;
+			}
+			_mouseDownPoint = null;
 		}
 
 		protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)

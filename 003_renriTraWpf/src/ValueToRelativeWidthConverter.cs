@@ -27,7 +27,8 @@ namespace renriTra.Wpf {
 
                     double rD = rMax - rMin;
 
-                    double rRatio = ((rValue - rMin) / rD);
+                    // An empty range, such as min and max both 0, gives a width of zero.
+                    double rRatio = rD != 0 ? ((rValue - rMin) / rD) : 0;
 
                     return rWidth * rRatio;
                 }

@@ -98,7 +98,8 @@ namespace renriTra.Wpf.ColorPicker
 
         /// <summary>
         /// Snaps down to a multiple of 30 by integer division: Y 55 on a 120 px strip gives 165,
-        /// then 165 / 30 = 5 and 5 × 30 = 150. The far end gives 360, which coercion lowers to 359.
+        /// then 165 / 30 = 5 and 5 × 30 = 150. The far end gives 360, taken as 359 before snapping,
+        /// so it selects the last swatch, 330.
         /// </summary>
         protected override void SelectHue(Point position)
         {
@@ -106,13 +107,13 @@ namespace renriTra.Wpf.ColorPicker
             {
                 double height = ActualHeight;
                 position.Y = Math.Max(0, Math.Min(height, position.Y));
-                Hue = (int)(position.Y * 360 / height) / DeltaHue * DeltaHue;
+                Hue = Math.Min(359, (int)(position.Y * 360 / height)) / DeltaHue * DeltaHue;
             }
             else
             {
                 double width = ActualWidth;
                 position.X = Math.Max(0, Math.Min(width, position.X));
-                Hue = (int)(position.X * 360 / width) / DeltaHue * DeltaHue;
+                Hue = Math.Min(359, (int)(position.X * 360 / width)) / DeltaHue * DeltaHue;
             }
         }
     }
