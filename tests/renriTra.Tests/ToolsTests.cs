@@ -28,7 +28,7 @@ namespace renriTra.Tests
             long lElapsed = CpuTime.GetCpuTime() - lStart;
             Assert.InRange(lElapsed, 90 * CpuTime.MsDivider, 2 * CpuTime.SecDivider);
 
-            // An anchor taken 30 hours ago (at a 3 GHz counter, about 5 minutes) still gives the
+            // An anchor taken 30 hours ago (as many counts as 6 minutes at 3 GHz) still gives the
             // system time.
             BindingFlags eStatic = BindingFlags.NonPublic | BindingFlags.Static;
             FieldInfo oTick = typeof(CpuTime).GetField("s_lTimerTick", eStatic);
