@@ -2,7 +2,7 @@
  * Stand-in for the Windows kernel32 library on Linux: the few functions that renriTra's
  * Interop/PInvoke declares, doing the same work with Linux calls. The build compiles it with gcc
  * into libkernel32.so beside renriTra.dll, where .NET finds it for DllImport("kernel32").
- *   QueryPerformanceFrequency/Counter - the monotonic clock at 10 MHz (100 ns units), as Windows
+ *   QueryPerformanceFrequency/Counter - the monotonic clock, in nanoseconds
  *   RtlMoveMemory                     - memmove
  *   GetModuleFileNameW                - path of the running executable (/proc/self/exe), UTF-16
  *   AllocConsole/FreeConsole          - a Linux process always has its terminal: success, no-op
@@ -16,7 +16,7 @@
 
 EXPORT int QueryPerformanceFrequency(int64_t *pFrequency)
 {
-    *pFrequency = 10000000LL;
+    *pFrequency = 1000000000LL;
     return 1;
 }
 
@@ -25,7 +25,7 @@ EXPORT int QueryPerformanceCounter(int64_t *pCount)
     struct timespec ts;
     if (clock_gettime(CLOCK_MONOTONIC, &ts) != 0)
         return 0;
-    *pCount = (int64_t)ts.tv_sec * 10000000LL + ts.tv_nsec / 100;
+    *pCount = (int64_t)ts.tv_sec * 1000000000LL + ts.tv_nsec;
     return 1;
 }
 

@@ -28,14 +28,14 @@ namespace renriTra.Tests
             long lElapsed = CpuTime.GetCpuTime() - lStart;
             Assert.InRange(lElapsed, 90 * CpuTime.MsDivider, 2 * CpuTime.SecDivider);
 
-            // An anchor taken 30 hours ago (as many counts as 6 minutes at 3 GHz) still gives the
+            // An anchor taken 1000 s ago, 1e12 counts at the stand-in's 1 GHz, still gives the
             // system time.
             BindingFlags eStatic = BindingFlags.NonPublic | BindingFlags.Static;
             FieldInfo oTick = typeof(CpuTime).GetField("s_lTimerTick", eStatic);
             FieldInfo oBase = typeof(CpuTime).GetField("s_lTimerBase", eStatic);
             long lFrequency = (long)typeof(CpuTime).GetField("s_lFrequency", eStatic).GetValue(null);
-            oTick.SetValue(null, (long)oTick.GetValue(null) - 108000 * lFrequency);
-            oBase.SetValue(null, (long)oBase.GetValue(null) - 108000 * CpuTime.SecDivider);
+            oTick.SetValue(null, (long)oTick.GetValue(null) - 1000 * lFrequency);
+            oBase.SetValue(null, (long)oBase.GetValue(null) - 1000 * CpuTime.SecDivider);
             Assert.InRange(CpuTime.GetCpuTime() - CpuTime.GetSystemTime(), -50 * CpuTime.MsDivider, 50 * CpuTime.MsDivider);
         }
 
