@@ -8,7 +8,7 @@ using System.Windows.Data;
 namespace renriTra.Wpf {
     public class DoubleToDateStringConverter : IValueConverter {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
-            var rMouseDate = (double)value;
+            var rDayOffset = (double)value;
 
             var rReferenceDate = default(DateTime);
 
@@ -16,7 +16,7 @@ namespace renriTra.Wpf {
             // noon two days later and is printed as that date.
             rReferenceDate = ((DateTime)parameter).Date;
 
-            return rReferenceDate.AddDays(rMouseDate).ToShortDateString();
+            return rReferenceDate.AddDays(rDayOffset).ToShortDateString();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {

@@ -190,9 +190,9 @@ namespace renriTra.Wpf
                 // Calculate the new desired size
 
                 // Start with the width & lengths calculated by measuring the children
-                foreach (double childWidth in _rowHeights)
+                foreach (double rowHeight in _rowHeights)
                 {
-                    height += childWidth;
+                    height += rowHeight;
                 }
                 foreach (double childWidth in _columnWidths)
                 {

@@ -72,11 +72,11 @@ namespace renriTra.Wpf
                 {
                     // Looks up Handle on the runtime type of the container, not on a type known at
                     // compile time.
-                    var handle = hostContainer.GetType().GetProperty("Handle");
+                    var handleProperty = hostContainer.GetType().GetProperty("Handle");
 
-                    if (handle != null)
+                    if (handleProperty != null)
                     {
-                        return (IntPtr)handle.GetValue(hostContainer, null);
+                        return (IntPtr)handleProperty.GetValue(hostContainer, null);
                     }
                 }
             }

@@ -84,8 +84,8 @@ namespace renriTra.Wpf.ColorPicker
 
                     if (Math.Round(hsv.Hue) == Math.Round(Hue))
                     {
-                        var hsl = ColorArgb.FromHsv(hsv);
-                        bool isDarkIntensity = hsl.GetIntensity() >= 0.5f;
+                        var colorArgb = ColorArgb.FromHsv(hsv);
+                        bool isDarkIntensity = colorArgb.GetIntensity() >= 0.5f;
                         dc.DrawRectangle(null, isDarkIntensity ? blackPen : borderPen, Rect.Inflate(rect, -1, -1));
                     }
 
