@@ -144,7 +144,7 @@ namespace renriTra.Wpf.ColorPicker
 				double top = 1;
 				double vvl = 1;
 				colSvHsv.Value = 1;
-				int valSteps2 = valSteps;
+				int columnSteps = valSteps;
 				double hu = heightUnit;
 				double vu = valUnit;
 
@@ -152,12 +152,12 @@ namespace renriTra.Wpf.ColorPicker
 				// literal 0; every later column has added a positive satUnit.
 				if (sat == 0)
 				{
-					valSteps2 = GraySteps;
+					columnSteps = GraySteps;
 					hu = (h - 1) / GraySteps;
 					vu = 1d / (GraySteps - 1);
 				}
 
-				for (int j = 0; j < valSteps2; j++)
+				for (int j = 0; j < columnSteps; j++)
 				{
 					var rect = new Rect(left, top, widthUnit, hu);
 					var brush = new SolidColorBrush(colSvHsv.ToColor());
@@ -234,18 +234,18 @@ namespace renriTra.Wpf.ColorPicker
 				// Vertical layout
 				double top = 1;
 				double vvl = 1;
-				int valSteps2 = valSteps;
+				int columnSteps = valSteps;
 				double hu = heightUnit;
 				double vu = valUnit;
 
 				if (sat == 0)
 				{
-					valSteps2 = GraySteps;
+					columnSteps = GraySteps;
 					hu = (h - 1) / GraySteps;
 					vu = 1d / (GraySteps - 1);
 				}
 
-				for (int j = 0; j < valSteps2; j++)
+				for (int j = 0; j < columnSteps; j++)
 				{
 					var rect = new Rect(left, top, widthUnit, hu);
 					if (rect.Contains(position))
