@@ -53,7 +53,7 @@ namespace renriTra.Wpf {
             // is; the walk ends with null after passing the root.
             while (obj != null) {
                 if (obj is T) {
-                    return (T)((object)obj);
+                    return (T)obj;
                 }
 
                 obj = VisualTreeHelper.GetParent(obj);
