@@ -521,7 +521,6 @@ namespace renriTra.Wpf
 				{
 					_isDragging = false;
 					Mouse.OverrideCursor = null;
-					Point mouseUpPosition = e.GetPosition(this);
 					Interop.SetMouseCursorPosition((Point)_mouseDownPoint, this);
 				}
 				else
