@@ -91,13 +91,13 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.String);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
-				Read(out string value2);
-				value.Add(value2);
-				num--;
+				Read(out string item);
+				value.Add(item);
+				nCount--;
 			}
 		}
 
@@ -113,12 +113,12 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.Int8);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
 				value.Add(m_oReader.ReadSByte());
-				num--;
+				nCount--;
 			}
 		}
 
@@ -134,12 +134,12 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.Int16);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
 				value.Add(m_oReader.ReadInt16());
-				num--;
+				nCount--;
 			}
 		}
 
@@ -155,12 +155,12 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.Int32);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
 				value.Add(m_oReader.ReadInt32());
-				num--;
+				nCount--;
 			}
 		}
 
@@ -176,12 +176,12 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.Int64);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
 				value.Add(m_oReader.ReadInt64());
-				num--;
+				nCount--;
 			}
 		}
 
@@ -197,12 +197,12 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.UInt8);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
 				value.Add(m_oReader.ReadByte());
-				num--;
+				nCount--;
 			}
 		}
 
@@ -218,12 +218,12 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.UInt16);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
 				value.Add(m_oReader.ReadUInt16());
-				num--;
+				nCount--;
 			}
 		}
 
@@ -239,12 +239,12 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.UInt32);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
 				value.Add(m_oReader.ReadUInt32());
-				num--;
+				nCount--;
 			}
 		}
 
@@ -260,12 +260,12 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.UInt64);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
 				value.Add(m_oReader.ReadUInt64());
-				num--;
+				nCount--;
 			}
 		}
 
@@ -281,12 +281,12 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.Char);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
 				value.Add(m_oReader.ReadChar());
-				num--;
+				nCount--;
 			}
 		}
 
@@ -302,12 +302,12 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.Boolean);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
 				value.Add(m_oReader.ReadBoolean());
-				num--;
+				nCount--;
 			}
 		}
 
@@ -323,12 +323,12 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.Single);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
 				value.Add(m_oReader.ReadSingle());
-				num--;
+				nCount--;
 			}
 		}
 
@@ -344,12 +344,12 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.Double);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
 				value.Add(m_oReader.ReadDouble());
-				num--;
+				nCount--;
 			}
 		}
 
@@ -384,13 +384,13 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.ReferenceType);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
-				ReadObject(out T value2);
-				value.Add(value2);
-				num--;
+				ReadObject(out T item);
+				value.Add(item);
+				nCount--;
 			}
 		}
 
@@ -407,13 +407,13 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.ValueType);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
-				ReadValueType(out T value2);
-				value.Add(value2);
-				num--;
+				ReadValueType(out T item);
+				value.Add(item);
+				nCount--;
 			}
 		}
 
@@ -486,13 +486,13 @@ namespace renriTra.Serialization
 			AssertIsStoring(value: false);
 			AssertReadType(EType.Vector | EType.Interface);
 			AssertCollectionWriteable(value);
-			int num = m_oReader.ReadInt32();
+			int nCount = m_oReader.ReadInt32();
 			value.Clear();
-			while (num > 0)
+			while (nCount > 0)
 			{
-				ReadVirtual(out T value2);
-				value.Add(value2);
-				num--;
+				ReadVirtual(out T item);
+				value.Add(item);
+				nCount--;
 			}
 		}
 
