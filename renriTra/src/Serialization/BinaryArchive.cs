@@ -363,16 +363,16 @@ namespace renriTra.Serialization
 				return;
 			}
 			AssertIsType(EType.ReferenceType, cType);
-			long num = m_oReader.ReadInt64();
-			object @object = m_oLoadingTable.GetObject(num);
-			if (@object == null)
+			long lObjectID = m_oReader.ReadInt64();
+			object oObject = m_oLoadingTable.GetObject(lObjectID);
+			if (oObject == null)
 			{
 				value = Activator.CreateInstance<T>();
-				m_oLoadingTable.EnterObject(num, value);
+				m_oLoadingTable.EnterObject(lObjectID, value);
 				value.Load(this);
 				return;
 			}
-			value = @object as T;
+			value = oObject as T;
 			if (value == null)
 			{
 				throw new InvalidDataException("Object type mismatch");
@@ -427,17 +427,17 @@ namespace renriTra.Serialization
 				return;
 			}
 			AssertIsType(EType.ClrSerializable, cType);
-			long num = m_oReader.ReadInt64();
-			object @object = m_oLoadingTable.GetObject(num);
-			if (@object == null)
+			long lObjectID = m_oReader.ReadInt64();
+			object oObject = m_oLoadingTable.GetObject(lObjectID);
+			if (oObject == null)
 			{
 				BinaryFormatter binaryFormatter = new BinaryFormatter();
 				value = binaryFormatter.Deserialize(m_oStream);
-				m_oLoadingTable.EnterObject(num, value);
+				m_oLoadingTable.EnterObject(lObjectID, value);
 			}
 			else
 			{
-				value = @object;
+				value = oObject;
 			}
 		}
 
@@ -451,9 +451,9 @@ namespace renriTra.Serialization
 				return;
 			}
 			AssertIsType(EType.Interface, cType);
-			long num = m_oReader.ReadInt64();
-			object @object = m_oLoadingTable.GetObject(num);
-			if (@object == null)
+			long lObjectID = m_oReader.ReadInt64();
+			object oObject = m_oLoadingTable.GetObject(lObjectID);
+			if (oObject == null)
 			{
 				string typeName = m_oReader.ReadString();
 				Type type = ResolveType(typeName);
@@ -470,11 +470,11 @@ namespace renriTra.Serialization
 				{
 					throw new InvalidDataException("Object does not implement IArchivable");
 				}
-				m_oLoadingTable.EnterObject(num, value);
+				m_oLoadingTable.EnterObject(lObjectID, value);
 				archivable.Load(this);
 				return;
 			}
-			value = (@object as T);
+			value = (oObject as T);
 			if (value == null)
 			{
 				throw new InvalidDataException("Object type mismatch");
@@ -747,9 +747,9 @@ namespace renriTra.Serialization
 				return;
 			}
 			bool bFirstTime;
-			long value2 = m_oStoringTable.EnterObject(value, out bFirstTime);
+			long lObjectID = m_oStoringTable.EnterObject(value, out bFirstTime);
 			WriteType(EType.ReferenceType);
-			m_oWriter.Write(value2);
+			m_oWriter.Write(lObjectID);
 			if (bFirstTime)
 			{
 				value.Store(this);
@@ -802,9 +802,9 @@ namespace renriTra.Serialization
 				throw new ArgumentException("Argument is not marked as Serializable", "value");
 			}
 			bool bFirstTime;
-			long value2 = m_oStoringTable.EnterObject(value, out bFirstTime);
+			long lObjectID = m_oStoringTable.EnterObject(value, out bFirstTime);
 			WriteType(EType.ClrSerializable);
-			m_oWriter.Write(value2);
+			m_oWriter.Write(lObjectID);
 			if (bFirstTime)
 			{
 				BinaryFormatter binaryFormatter = new BinaryFormatter();
@@ -821,9 +821,9 @@ namespace renriTra.Serialization
 				return;
 			}
 			bool bFirstTime;
-			long value2 = m_oStoringTable.EnterObject(value, out bFirstTime);
+			long lObjectID = m_oStoringTable.EnterObject(value, out bFirstTime);
 			WriteType(EType.Interface);
-			m_oWriter.Write(value2);
+			m_oWriter.Write(lObjectID);
 			if (bFirstTime)
 			{
 				Type type = value.GetType();
