@@ -60,8 +60,8 @@ namespace renriTra.Serialization
 		protected override void ReadHeader()
 		{
 			AssertIsStoring(value: false);
-			byte[] a = m_oReader.ReadBytes(ArchiveType.Length);
-			if (Tools.ArrayCompareDeep(a, ArchiveType) != 0)
+			byte[] aArchiveType = m_oReader.ReadBytes(ArchiveType.Length);
+			if (Tools.ArrayCompareDeep(aArchiveType, ArchiveType) != 0)
 			{
 				throw new InvalidDataException("Invalid archive type");
 			}
