@@ -623,8 +623,7 @@ namespace renriTra.Serialization
 			m_oWriter.Write(value.Count);
 			foreach (ushort item in value)
 			{
-				short value2 = (short)item;
-				m_oWriter.Write(value2);
+				m_oWriter.Write((short)item);
 			}
 		}
 
@@ -714,8 +713,7 @@ namespace renriTra.Serialization
 			m_oWriter.Write(value.Count);
 			foreach (float item in value)
 			{
-				float value2 = item;
-				m_oWriter.Write(value2);
+				m_oWriter.Write(item);
 			}
 		}
 
@@ -733,8 +731,7 @@ namespace renriTra.Serialization
 			m_oWriter.Write(value.Count);
 			foreach (double item in value)
 			{
-				double value2 = item;
-				m_oWriter.Write(value2);
+				m_oWriter.Write(item);
 			}
 		}
 
