@@ -1091,14 +1091,13 @@ namespace renriTra.Serialization
             if (value.Count > ZipThreshold && AllowCompression) {
                 ZipCollection(value.Count, delegate(BinaryWriter oWriter) {
                     foreach (Single fValue in value)
-                        oWriter.Write((Single)fValue);
+                        oWriter.Write(fValue);
                 });
             }
             else {
                 foreach (Single fValue in value) {
-                    Single fStoreValue = (Single)fValue;
                     m_oWriter.WriteStartElement(SubValueNodeName);
-                    m_oWriter.WriteValue(fStoreValue);
+                    m_oWriter.WriteValue(fValue);
                     m_oWriter.WriteEndElement();
                 }
             }
@@ -1122,14 +1121,13 @@ namespace renriTra.Serialization
             if (value.Count > ZipThreshold && AllowCompression) {
                 ZipCollection(value.Count, delegate(BinaryWriter oWriter) {
                     foreach (Double fValue in value)
-                        oWriter.Write((Double)fValue);
+                        oWriter.Write(fValue);
                 });
             }
             else {
                 foreach (Double fValue in value) {
-                    Double fStoreValue = (Double)fValue;
                     m_oWriter.WriteStartElement(SubValueNodeName);
-                    m_oWriter.WriteValue(fStoreValue);
+                    m_oWriter.WriteValue(fValue);
                     m_oWriter.WriteEndElement();
                 }
             }
