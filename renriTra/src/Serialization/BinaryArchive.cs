@@ -7,9 +7,9 @@ using renriTra;
 
 namespace renriTra.Serialization
 {
-	//
-	// Summary:
-	//     Binary archive to serialize using Archivable interface
+	/// <summary>
+	/// Binary archive to serialize using Archivable interface
+	/// </summary>
 	public class BinaryArchive : Archive
 	{
 		private const int ArchiveVersion = 1;
