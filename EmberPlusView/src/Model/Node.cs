@@ -53,9 +53,9 @@ namespace EmberPlusView.Model
         /// </summary>
         public void Update(GlowNodeBase glow)
         {
-            var identifier = (string)glow.Identifier;
-            var description = (string)glow.Description;
-            var isOnline = (bool?)glow.IsOnline;
+            var identifier = glow.Identifier;
+            var description = glow.Description;
+            var isOnline = glow.IsOnline;
             // Children and identifier are read as exclusive cases: a message carrying an
             // identifier leaves HasChildren unchanged.
             if (identifier != null)

@@ -301,17 +301,17 @@ namespace EmberPlusView.Model
         public void Update(GlowParameterBase glow)
         {
             var value = glow.Value;
-            var identifier = (string)glow.Identifier;
-            var description = (string)glow.Description;
-            var format = (string)glow.Format;
-            var factor = (int?)glow.Factor;
-            var streamId = (int?)glow.StreamIdentifier;
-            var isWriteable = (int?)glow.Access;
+            var identifier = glow.Identifier;
+            var description = glow.Description;
+            var format = glow.Format;
+            var factor = glow.Factor;
+            var streamId = glow.StreamIdentifier;
+            var isWriteable = glow.Access;
             var minimum = glow.Minimum;
             var maximum = glow.Maximum;
             // The explicit cast throws if the descriptor is present but of another type.
             var streamDescriptor = (GlowStreamDescription)glow.StreamDescriptor;
-            var type = (int?)glow.EffectiveParameterType;
+            var type = glow.EffectiveParameterType;
             var formula = glow.GetFormula();
             if (identifier != null)
             {
@@ -357,7 +357,7 @@ namespace EmberPlusView.Model
             }
             if (minimum != null)
             {
-                Minimum = (GlowMinMax)minimum;
+                Minimum = minimum;
                 // The real-valued copy is set only for real or integer bounds; any other bound
                 // type keeps the previous value, or NaN.
                 if (minimum.Type == GlowParameterType.Real)
@@ -371,7 +371,7 @@ namespace EmberPlusView.Model
             }
             if (maximum != null)
             {
-                Maximum = (GlowMinMax)maximum;
+                Maximum = maximum;
                 if (maximum.Type == GlowParameterType.Real)
                 {
                     MaximumAsReal = maximum.Real;
