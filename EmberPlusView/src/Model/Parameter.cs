@@ -306,7 +306,7 @@ namespace EmberPlusView.Model
             var format = glow.Format;
             var factor = glow.Factor;
             var streamId = glow.StreamIdentifier;
-            var isWriteable = glow.Access;
+            var access = glow.Access;
             var minimum = glow.Minimum;
             var maximum = glow.Maximum;
             // The explicit cast throws if the descriptor is present but of another type.
@@ -351,7 +351,7 @@ namespace EmberPlusView.Model
             }
             // Access is only used as a presence check; the stored flag comes from
             // glow.IsWriteable.
-            if (isWriteable.HasValue)
+            if (access.HasValue)
             {
                 IsWriteable = glow.IsWriteable;
             }
