@@ -441,17 +441,17 @@ namespace EmberPlusView
 				// ignored rather than placing an orphan.
 				if (parent != null)
 				{
-					var newNodeGlow = elem as Model.Node;
+					var node = elem as Model.Node;
 					// An existing element of another type at this number is neither replaced nor
 					// updated.
 					if (elem == null)
 					{
-						newNodeGlow = new Model.Node(_endPoint, parent, glow, path.Last());
-						parent.AddChild(newNodeGlow);
+						node = new Model.Node(_endPoint, parent, glow, path.Last());
+						parent.AddChild(node);
 					}
-					else if (newNodeGlow != null)
+					else if (node != null)
 					{
-						newNodeGlow.Update(glow);
+						node.Update(glow);
 					}
 				}
 			}
@@ -462,20 +462,20 @@ namespace EmberPlusView
 				var elem = _endPoint.GetElementAt(path, out parent);
 				if (parent != null)
 				{
-					var newParamGlow = elem as Model.Parameter;
+					var param = elem as Model.Parameter;
 					if (elem == null)
 					{
-						newParamGlow = new Model.Parameter(_endPoint, parent, glow, path.Last(), glow.EffectiveParameterType);
-						parent.AddChild(newParamGlow);
+						param = new Model.Parameter(_endPoint, parent, glow, path.Last(), glow.EffectiveParameterType);
+						parent.AddChild(param);
 					}
-					else if (newParamGlow != null)
+					else if (param != null)
 					{
-						newParamGlow.Update(glow);
+						param.Update(glow);
 					}
 
-					if (newParamGlow != null)
+					if (param != null)
 					{
-						_endPoint.UpdateParameterSubscription(newParamGlow, glow);
+						_endPoint.UpdateParameterSubscription(param, glow);
 					}
 				}
 
@@ -495,15 +495,15 @@ namespace EmberPlusView
 				var elem = _endPoint.GetElementAt(path, out parent);
 				if (parent != null)
 				{
-					var newMatGlow = elem as Model.Matrix;
+					var matrix = elem as Model.Matrix;
 					if (elem == null)
 					{
-						newMatGlow = new Model.Matrix(_endPoint, parent, glow, path.Last());
-						parent.AddChild(newMatGlow);
+						matrix = new Model.Matrix(_endPoint, parent, glow, path.Last());
+						parent.AddChild(matrix);
 					}
-					else if (newMatGlow != null)
+					else if (matrix != null)
 					{
-						newMatGlow.Update(glow);
+						matrix.Update(glow);
 					}
 				}
 			}
@@ -529,15 +529,15 @@ namespace EmberPlusView
 				var elem = _endPoint.GetElementAt(path, out parent);
 				if (parent != null)
 				{
-					var newFnGlow = elem as Model.Function;
+					var function = elem as Model.Function;
 					if (elem == null)
 					{
-						newFnGlow = new Model.Function(_endPoint, parent, glow, path.Last());
-						parent.AddChild(newFnGlow);
+						function = new Model.Function(_endPoint, parent, glow, path.Last());
+						parent.AddChild(function);
 					}
-					else if (newFnGlow != null)
+					else if (function != null)
 					{
-						newFnGlow.Update(glow);
+						function.Update(glow);
 					}
 				}
 			}
