@@ -232,9 +232,9 @@ namespace EmberPlusView.Model
 				foreach (var target in targets)
 					result.EnsureTargets().Insert(target);
 
-				var connections = element.Labels.Select(label => new GlowLabel {BasePath = label.BasePath, Description = label.Description});
-				foreach (var connection in connections)
-					result.EnsureLabels().Insert(connection);
+				var labels = element.Labels.Select(label => new GlowLabel {BasePath = label.BasePath, Description = label.Description});
+				foreach (var label in labels)
+					result.EnsureLabels().Insert(label);
 
 				if (element.HasChildren)
 					InsertGlowChildren(element, result.EnsureChildren());
