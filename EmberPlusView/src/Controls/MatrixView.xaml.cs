@@ -498,9 +498,9 @@ namespace EmberPlusView.Controls
         {
             // The element 1 selects the targets and 2 the sources, under the label's base path.
             var getPath = label.BasePath.Append(new[] { sourcesOrTargetsId });
-            var glowGetDirectory = new GlowCommand(32)
+            var glowGetDirectory = new GlowCommand(GlowCommandType.GetDirectory)
             {
-                DirFieldMask = 4,
+                DirFieldMask = GlowFieldFlags.Value,
             };
             _matrix.EndPoint.IssueCommand(getPath, glowGetDirectory);
         }
@@ -555,9 +555,9 @@ namespace EmberPlusView.Controls
                     // For this matrix type the operation depends on the current state: an already
                     // connected source gets one operation and an unconnected one the other, so a
                     // click toggles the crosspoint.
-                    if (_matrix.Type == 2)
+                    if (_matrix.Type == GlowMatrixType.NToN)
                     {
-                        glowConnection.Operation = target.ConnectedSources.Contains(source.Number) ? 2 : 1;
+                        glowConnection.Operation = target.ConnectedSources.Contains(source.Number) ? GlowConnectionOperation.Disconnect : GlowConnectionOperation.Connect;
                     }
 
                     _matrix.EndPoint.IssueConnect(_matrix, glowConnection);
@@ -649,7 +649,7 @@ namespace EmberPlusView.Controls
                 {
                     // A connection that lists no sources, sent with operation 0, is what this menu
                     // item issues for the selected target.
-                    var connection = new GlowConnection(signal.Number) { Operation = 0 };
+                    var connection = new GlowConnection(signal.Number) { Operation = GlowConnectionOperation.Absolute };
                     _matrix.EndPoint.IssueConnect(_matrix, connection);
                 }
             }
@@ -685,7 +685,7 @@ namespace EmberPlusView.Controls
                     // The sink is registered before the request is issued so that no reply is
                     // missed. It is unregistered when the menu closes.
                     _matrix.EndPoint.RegisterParameterUpdateSink(path, this);
-                    _matrix.EndPoint.IssueCommand(path, new GlowCommand(32));
+                    _matrix.EndPoint.IssueCommand(path, new GlowCommand(GlowCommandType.GetDirectory));
                 }
             }
         }
@@ -777,7 +777,7 @@ namespace EmberPlusView.Controls
                     };
 
                     _matrix.EndPoint.RegisterParameterUpdateSink(path, this);
-                    _matrix.EndPoint.IssueCommand(path, new GlowCommand(32));
+                    _matrix.EndPoint.IssueCommand(path, new GlowCommand(GlowCommandType.GetDirectory));
                 }
             }
         }
@@ -832,7 +832,7 @@ namespace EmberPlusView.Controls
                     };
 
                     _matrix.EndPoint.RegisterParameterUpdateSink(path, this);
-                    _matrix.EndPoint.IssueCommand(path, new GlowCommand(32));
+                    _matrix.EndPoint.IssueCommand(path, new GlowCommand(GlowCommandType.GetDirectory));
                 }
             }
         }

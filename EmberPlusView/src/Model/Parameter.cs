@@ -291,7 +291,7 @@ namespace EmberPlusView.Model
             {
                 var type = Type;
                 // Only type codes 1 and 2 count as numeric here.
-                return (type == 1 || type == 2);
+                return (type == GlowParameterType.Integer || type == GlowParameterType.Real);
             }
         }
 
