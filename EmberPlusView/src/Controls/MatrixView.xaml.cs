@@ -308,7 +308,7 @@ namespace EmberPlusView.Controls
             using (var graphicsContext = AllocateGraphics(e.Bitmap, e.ClipRect))
             {
                 var graphics = graphicsContext.Graphics;
-                var orClr = ColorArgb.FromRgb(128);
+                var connectionColor = ColorArgb.FromRgb(128);
                 var boxRect = matrixSurface.WorldToView(new IntegerRect(startTargetIndex * XpointSize, startSourceIndex * XpointSize, XpointSize, XpointSize));
                 var boxX = boxRect.X;
                 // The column divider sits on the last pixel of each crosspoint. For index 2 that
@@ -324,8 +324,8 @@ namespace EmberPlusView.Controls
                         // Connected source numbers that this matrix does not resolve to a Signal
                         // are dropped and not drawn.
                         var connections = target.ConnectedSources.Select(number => new { number, source = _matrix.GetSourceByNumber(number) })
-                            .Where(e1 => e1.source != null)
-                            .Select(e2 => e2.source);
+                            .Where(entry => entry.source != null)
+                            .Select(entry => entry.source);
                         foreach (var source in connections)
                         {
                             // A connection is drawn as a box inset by one pixel and four pixels
@@ -333,7 +333,7 @@ namespace EmberPlusView.Controls
                             var rect = new IntegerRect(boxRect.X + 1, matrixSurface.WorldToViewY(source.Index * XpointSize) + 1, boxRect.Width - 4, boxRect.Height - 4);
                             if (viewClipRect.IntersectsWith(rect))
                             {
-                                clipBitmap.FillRectangle(rect, orClr);
+                                clipBitmap.FillRectangle(rect, connectionColor);
                             }
                         }
                     }
@@ -536,13 +536,13 @@ namespace EmberPlusView.Controls
             // The click position is converted to world coordinates so that scrolling is accounted
             // for before it is divided into indices.
             var worldPos = matrixSurface.ViewToWorld((int)pos.X, (int)pos.Y);
-            var targetNumber = worldPos.X / XpointSize;
-            var target = _matrix.GetTargetByIndex(targetNumber);
+            var targetIndex = worldPos.X / XpointSize;
+            var target = _matrix.GetTargetByIndex(targetIndex);
 
             if (target != null)
             {
-                var sourceNumber = worldPos.Y / XpointSize;
-                var source = _matrix.GetSourceByIndex(sourceNumber);
+                var sourceIndex = worldPos.Y / XpointSize;
+                var source = _matrix.GetSourceByIndex(sourceIndex);
 
                 if (source != null)
                 {
