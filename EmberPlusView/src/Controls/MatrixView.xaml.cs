@@ -390,8 +390,7 @@ namespace EmberPlusView.Controls
         {
             var matrixSize = GetMatrixDimensions();
 
-            var newValue = e.NewValue;
-            var xpointCount = newValue.Width / XpointSize;
+            var xpointCount = e.NewValue.Width / XpointSize;
             var ypointCount = e.NewValue.Height / XpointSize;
 
             // These maxima replace the ones SetMatrix set from the raw counts, once the viewport
@@ -586,8 +585,7 @@ namespace EmberPlusView.Controls
                                 Owner = VisualExtensions.GetParentWindow(this),
                                 ValueText = valueText,
                             };
-                            var showDialog = valueDialog.ShowDialog();
-                            if (showDialog == true)
+                            if (valueDialog.ShowDialog() == true)
                             {
                                 GlowValue value;
                                 // The text is parsed as the parameter's current value type in the
