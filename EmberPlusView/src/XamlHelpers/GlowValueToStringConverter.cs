@@ -27,7 +27,7 @@ namespace EmberPlusView.XamlHelpers
 				return Binding.DoNothing;
 
 			var format = values[1] as string;
-			var validIndices = values[2] as IEnumerable<KeyValuePair<string, int>>;
+			var enumeration = values[2] as IEnumerable<KeyValuePair<string, int>>;
 			var min = values[3] as int?;
 			var minIncrement = values[4] as int?;
 			var max = values[5] as int?;
@@ -36,8 +36,8 @@ namespace EmberPlusView.XamlHelpers
 			val = ProviderToConsumer.Convert(val, minIncrement, max, formula, min, Utilities.LogToConsole);
 
 			// An enumeration takes precedence, and the format applies only when none is bound.
-			if (validIndices != null)
-				return GetEnumerationString(val, validIndices);
+			if (enumeration != null)
+				return GetEnumerationString(val, enumeration);
 			if (String.IsNullOrEmpty(format))
 				return GetGenericString(val);
 			return GetFormattedString(val, format);
