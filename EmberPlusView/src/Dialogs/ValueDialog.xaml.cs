@@ -11,7 +11,6 @@ namespace EmberPlusView.Dialogs
 			typeof (ValueDialog),
 			new FrameworkPropertyMetadata((obj, e) =>
 			{
-				var dialog = (ValueDialog) obj;
 			}));
 
 		public ValueDialog()
