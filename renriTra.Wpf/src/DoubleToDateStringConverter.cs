@@ -10,11 +10,9 @@ namespace renriTra.Wpf {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
             var rDayOffset = (double)value;
 
-            var rReferenceDate = default(DateTime);
-
             // Only the date part of the parameter counts. For example, an offset of 2.5 lands at
             // noon two days later and is printed as that date.
-            rReferenceDate = ((DateTime)parameter).Date;
+            var rReferenceDate = ((DateTime)parameter).Date;
 
             return rReferenceDate.AddDays(rDayOffset).ToShortDateString();
         }
@@ -22,9 +20,7 @@ namespace renriTra.Wpf {
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
             var rString = (string)value;
 
-            var rReferenceDate = default(DateTime);
-
-            rReferenceDate = ((DateTime)parameter).Date;
+            var rReferenceDate = ((DateTime)parameter).Date;
 
             DateTime date;
             if (DateTime.TryParse(rString, out date)) {
