@@ -46,7 +46,7 @@ namespace renriTra.Serialization
 
 		protected override void WriteHeader()
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			m_oWriter.Write(ArchiveType, 0, ArchiveType.Length);
 			m_oWriter.Write(ArchiveVersion);
 			byte[] buffer = new byte[60];
@@ -59,7 +59,7 @@ namespace renriTra.Serialization
 
 		protected override void ReadHeader()
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			byte[] aArchiveType = m_oReader.ReadBytes(ArchiveType.Length);
 			if (Tools.ArrayCompareDeep(aArchiveType, ArchiveType) != 0)
 			{
@@ -75,7 +75,7 @@ namespace renriTra.Serialization
 
 		public override void Read(out string value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			EType cType = ReadType();
 			if (cType == EType.Null)
 			{
@@ -88,7 +88,7 @@ namespace renriTra.Serialization
 
 		public override void Read(ICollection<string> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.String);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -103,14 +103,14 @@ namespace renriTra.Serialization
 
 		public override void Read(out sbyte value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Int8);
 			value = m_oReader.ReadSByte();
 		}
 
 		public override void Read(ICollection<sbyte> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.Int8);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -124,14 +124,14 @@ namespace renriTra.Serialization
 
 		public override void Read(out short value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Int16);
 			value = m_oReader.ReadInt16();
 		}
 
 		public override void Read(ICollection<short> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.Int16);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -145,14 +145,14 @@ namespace renriTra.Serialization
 
 		public override void Read(out int value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Int32);
 			value = m_oReader.ReadInt32();
 		}
 
 		public override void Read(ICollection<int> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.Int32);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -166,14 +166,14 @@ namespace renriTra.Serialization
 
 		public override void Read(out long value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Int64);
 			value = m_oReader.ReadInt64();
 		}
 
 		public override void Read(ICollection<long> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.Int64);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -187,14 +187,14 @@ namespace renriTra.Serialization
 
 		public override void Read(out byte value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.UInt8);
 			value = m_oReader.ReadByte();
 		}
 
 		public override void Read(ICollection<byte> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.UInt8);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -208,14 +208,14 @@ namespace renriTra.Serialization
 
 		public override void Read(out ushort value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.UInt16);
 			value = m_oReader.ReadUInt16();
 		}
 
 		public override void Read(ICollection<ushort> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.UInt16);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -229,14 +229,14 @@ namespace renriTra.Serialization
 
 		public override void Read(out uint value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.UInt32);
 			value = m_oReader.ReadUInt32();
 		}
 
 		public override void Read(ICollection<uint> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.UInt32);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -250,14 +250,14 @@ namespace renriTra.Serialization
 
 		public override void Read(out ulong value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.UInt64);
 			value = m_oReader.ReadUInt64();
 		}
 
 		public override void Read(ICollection<ulong> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.UInt64);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -271,14 +271,14 @@ namespace renriTra.Serialization
 
 		public override void Read(out char value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Char);
 			value = m_oReader.ReadChar();
 		}
 
 		public override void Read(ICollection<char> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.Char);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -292,14 +292,14 @@ namespace renriTra.Serialization
 
 		public override void Read(out bool value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Boolean);
 			value = m_oReader.ReadBoolean();
 		}
 
 		public override void Read(ICollection<bool> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.Boolean);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -313,14 +313,14 @@ namespace renriTra.Serialization
 
 		public override void Read(out float value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Single);
 			value = m_oReader.ReadSingle();
 		}
 
 		public override void Read(ICollection<float> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.Single);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -334,14 +334,14 @@ namespace renriTra.Serialization
 
 		public override void Read(out double value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Double);
 			value = m_oReader.ReadDouble();
 		}
 
 		public override void Read(ICollection<double> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.Double);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -355,7 +355,7 @@ namespace renriTra.Serialization
 
 		public override void ReadObject<T>(out T value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			EType cType = ReadType();
 			if (cType == EType.Null)
 			{
@@ -381,7 +381,7 @@ namespace renriTra.Serialization
 
 		public override void ReadObject<T>(ICollection<T> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.ReferenceType);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -396,7 +396,7 @@ namespace renriTra.Serialization
 
 		public override void ReadValueType<T>(out T value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.ValueType);
 			value = default(T);
 			value.Load(this);
@@ -404,7 +404,7 @@ namespace renriTra.Serialization
 
 		public override void ReadValueType<T>(ICollection<T> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.ValueType);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -419,7 +419,7 @@ namespace renriTra.Serialization
 
 		public override void ReadSerializable(out object value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			EType cType = ReadType();
 			if (cType == EType.Null)
 			{
@@ -443,7 +443,7 @@ namespace renriTra.Serialization
 
 		public override void ReadVirtual<T>(out T value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			EType cType = ReadType();
 			if (cType == EType.Null)
 			{
@@ -483,7 +483,7 @@ namespace renriTra.Serialization
 
 		public override void ReadVirtual<T>(ICollection<T> value)
 		{
-			AssertIsStoring(value: false);
+			AssertIsStoring(false);
 			AssertReadType(EType.Vector | EType.Interface);
 			AssertCollectionWriteable(value);
 			int nCount = m_oReader.ReadInt32();
@@ -498,7 +498,7 @@ namespace renriTra.Serialization
 
 		public override void Write(string value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			if (value == null)
 			{
 				WriteType(EType.Null);
@@ -510,7 +510,7 @@ namespace renriTra.Serialization
 
 		public override void Write(ICollection<string> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.String);
 			m_oWriter.Write(value.Count);
 			foreach (string item in value)
@@ -521,14 +521,14 @@ namespace renriTra.Serialization
 
 		public override void Write(sbyte value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Int8);
 			m_oWriter.Write(value);
 		}
 
 		public override void Write(ICollection<sbyte> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.Int8);
 			m_oWriter.Write(value.Count);
 			foreach (sbyte item in value)
@@ -539,14 +539,14 @@ namespace renriTra.Serialization
 
 		public override void Write(short value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Int16);
 			m_oWriter.Write(value);
 		}
 
 		public override void Write(ICollection<short> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.Int16);
 			m_oWriter.Write(value.Count);
 			foreach (short item in value)
@@ -557,14 +557,14 @@ namespace renriTra.Serialization
 
 		public override void Write(int value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Int32);
 			m_oWriter.Write(value);
 		}
 
 		public override void Write(ICollection<int> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.Int32);
 			m_oWriter.Write(value.Count);
 			foreach (int item in value)
@@ -575,14 +575,14 @@ namespace renriTra.Serialization
 
 		public override void Write(long value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Int64);
 			m_oWriter.Write(value);
 		}
 
 		public override void Write(ICollection<long> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.Int64);
 			m_oWriter.Write(value.Count);
 			foreach (long item in value)
@@ -593,14 +593,14 @@ namespace renriTra.Serialization
 
 		public override void Write(byte value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.UInt8);
 			m_oWriter.Write(value);
 		}
 
 		public override void Write(ICollection<byte> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.UInt8);
 			m_oWriter.Write(value.Count);
 			foreach (byte item in value)
@@ -611,14 +611,14 @@ namespace renriTra.Serialization
 
 		public override void Write(ushort value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.UInt16);
 			m_oWriter.Write(value);
 		}
 
 		public override void Write(ICollection<ushort> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.UInt16);
 			m_oWriter.Write(value.Count);
 			foreach (ushort item in value)
@@ -629,14 +629,14 @@ namespace renriTra.Serialization
 
 		public override void Write(uint value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.UInt32);
 			m_oWriter.Write(value);
 		}
 
 		public override void Write(ICollection<uint> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.UInt32);
 			m_oWriter.Write(value.Count);
 			foreach (uint item in value)
@@ -647,14 +647,14 @@ namespace renriTra.Serialization
 
 		public override void Write(ulong value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.UInt64);
 			m_oWriter.Write(value);
 		}
 
 		public override void Write(ICollection<ulong> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.UInt64);
 			m_oWriter.Write(value.Count);
 			foreach (ulong item in value)
@@ -665,14 +665,14 @@ namespace renriTra.Serialization
 
 		public override void Write(char value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Char);
 			m_oWriter.Write(value);
 		}
 
 		public override void Write(ICollection<char> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.Char);
 			m_oWriter.Write(value.Count);
 			foreach (char item in value)
@@ -683,14 +683,14 @@ namespace renriTra.Serialization
 
 		public override void Write(bool value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Boolean);
 			m_oWriter.Write(value);
 		}
 
 		public override void Write(ICollection<bool> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.Boolean);
 			m_oWriter.Write(value.Count);
 			foreach (bool item in value)
@@ -701,14 +701,14 @@ namespace renriTra.Serialization
 
 		public override void Write(float value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Single);
 			m_oWriter.Write(value);
 		}
 
 		public override void Write(ICollection<float> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.Single);
 			m_oWriter.Write(value.Count);
 			foreach (float item in value)
@@ -719,14 +719,14 @@ namespace renriTra.Serialization
 
 		public override void Write(double value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Double);
 			m_oWriter.Write(value);
 		}
 
 		public override void Write(ICollection<double> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.Double);
 			m_oWriter.Write(value.Count);
 			foreach (double item in value)
@@ -737,7 +737,7 @@ namespace renriTra.Serialization
 
 		public override void WriteObject<T>(T value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			if (value == null)
 			{
 				WriteType(EType.Null);
@@ -755,7 +755,7 @@ namespace renriTra.Serialization
 
 		public override void WriteObject<T>(ICollection<T> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.ReferenceType);
 			m_oWriter.Write(value.Count);
 			foreach (T item in value)
@@ -766,14 +766,14 @@ namespace renriTra.Serialization
 
 		public override void WriteValueType<T>(T value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.ValueType);
 			value.Store(this);
 		}
 
 		public override void WriteValueType<T>(ICollection<T> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.ValueType);
 			m_oWriter.Write(value.Count);
 			foreach (T item in value)
@@ -784,7 +784,7 @@ namespace renriTra.Serialization
 
 		public override void WriteSerializable(object value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			if (value == null)
 			{
 				WriteType(EType.Null);
@@ -811,7 +811,7 @@ namespace renriTra.Serialization
 
 		public override void WriteVirtual<T>(T value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			if (value == null)
 			{
 				WriteType(EType.Null);
@@ -835,7 +835,7 @@ namespace renriTra.Serialization
 
 		public override void WriteVirtual<T>(ICollection<T> value)
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Vector | EType.Interface);
 			m_oWriter.Write(value.Count);
 			foreach (T item in value)
@@ -846,7 +846,7 @@ namespace renriTra.Serialization
 
 		public override void WriteNull()
 		{
-			AssertIsStoring(value: true);
+			AssertIsStoring(true);
 			WriteType(EType.Null);
 		}
 
